@@ -10,6 +10,7 @@ using System.Runtime.InteropServices;
 using Torridex.Win32Lib;
 using Win32Structs = Torridex.Win32Lib.Win32Structs;
 using Win32Flags = Torridex.Win32Lib.Win32Flags;
+using IDataObject = Torridex.Win32Lib.IDataObject;
 
 #endregion
 

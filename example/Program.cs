@@ -1,0 +1,78 @@
+using System;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.IO;
+using System.Windows.Forms;
+using Torridex.Windows.Forms;
+
+namespace Example
+{
+	/// <summary>
+	/// Puts the library's controls on one form. The first argument is a folder for the shell
+	/// parts (default: the current directory).
+	/// </summary>
+	static class Program
+	{
+		[STAThread]
+		static void Main(string[] args)
+		{
+			string folder = args.Length > 0 ? Path.GetFullPath(args[0]) : Directory.GetCurrentDirectory();
+			Form form = new Form();
+			form.Text = "Torridex example: " + folder;
+			form.ClientSize = new Size(900, 640);
+
+			GradPanel panel = new GradPanel();
+			panel.Bounds = new Rectangle(10, 10, 280, 90);
+			panel.Color1st = Color.Navy;
+			panel.Color2nd = Color.SkyBlue;
+			panel.Color3rd = Color.White;
+			panel.Color4th = Color.Gold;
+			panel.Direction = LinearGradientMode.Horizontal;
+			form.Controls.Add(panel);
+
+			GradButton button = new GradButton();
+			button.Bounds = new Rectangle(20, 110, 160, 40);
+			button.Text = "GradButton";
+			button.Color1st = Color.White;
+			button.Color2nd = Color.LightGreen;
+			button.Color3rd = Color.Green;
+			button.Color4th = Color.DarkGreen;
+			form.Controls.Add(button);
+
+			DValEdit date = new DValEdit();
+			date.Bounds = new Rectangle(20, 160, 160, 24);
+			form.Controls.Add(date);
+
+			NValEdit number = new NValEdit();
+			number.Bounds = new Rectangle(20, 190, 160, 24);
+			form.Controls.Add(number);
+
+			Label typed = new Label();
+			typed.Bounds = new Rectangle(190, 160, 200, 54);
+			form.Controls.Add(typed);
+			button.Click += delegate { typed.Text = date.Value.StrDate + "\n" + number.Value; };
+
+			FontComboBox fonts = new FontComboBox();
+			fonts.Bounds = new Rectangle(20, 220, 200, 24);
+			form.Controls.Add(fonts);
+
+			ComboBox colorNames = new ComboBox();
+			colorNames.DropDownStyle = ComboBoxStyle.DropDownList;
+			colorNames.Bounds = new Rectangle(20, 250, 160, 24);
+			colorNames.Items.AddRange(ExcelKnownColorsExtension.ExcelKnownColorsString);
+			Panel swatch = new Panel();
+			swatch.Bounds = new Rectangle(190, 250, 60, 24);
+			colorNames.SelectedIndexChanged += delegate
+			{
+				Color color;
+				ExcelKnownColorsExtension.TryParse((string)colorNames.SelectedItem, out color);
+				swatch.BackColor = color;
+			};
+			colorNames.SelectedItem = "Sky_blue";
+			form.Controls.Add(colorNames);
+			form.Controls.Add(swatch);
+
+			Application.Run(form);
+		}
+	}
+}
