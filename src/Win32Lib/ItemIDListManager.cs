@@ -167,7 +167,7 @@ namespace Torridex.Win32Lib {
         // PIDLから含んでいる所SHITEM数を取得する
         public static UInt32 GetItemCount(IntPtr PIDL) {
             UInt32 cnt = 0;
-            while (PIDL != IntPtr.Zero) {
+            while (PIDL != IntPtr.Zero && GetItemSize(PIDL) != 0) {
                 cnt++;
                 PIDL = GetNextItem(PIDL);
             }
@@ -177,7 +177,7 @@ namespace Torridex.Win32Lib {
         // 最後の SHITEM を示す PIDL へのポインタを取得
         public static IntPtr GetLastItem(IntPtr PIDL) {
             IntPtr pidlLast = PIDL;
-            while (PIDL != IntPtr.Zero) {
+            while (PIDL != IntPtr.Zero && GetItemSize(PIDL) != 0) {
                 pidlLast = PIDL;
                 PIDL = GetNextItem(PIDL);
             }
@@ -282,7 +282,7 @@ namespace Torridex.Win32Lib {
                 cbPrev2 = cbPrev;
                 // 累積サイズ
                 cbPrev = cbPrev + cb;
-                cb = Marshal.ReadByte(pidl, cb) + Marshal.ReadByte(pidl, cb + 1) * 256;
+                cb = Marshal.ReadByte(pidl, cbPrev) + Marshal.ReadByte(pidl, cbPrev + 1) * 256;
             }
             // Zero here means there was at most one item, so there is no parent list to return.
             if (cbPrev2 == 0) {
