@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.IO;
 using System.Windows.Forms;
+using Torridex.Win32Lib;
 using Torridex.Windows.Forms;
 
 namespace Example
@@ -48,7 +49,7 @@ namespace Example
 			form.Controls.Add(number);
 
 			Label typed = new Label();
-			typed.Bounds = new Rectangle(190, 160, 200, 54);
+			typed.Bounds = new Rectangle(190, 160, 100, 54);
 			form.Controls.Add(typed);
 			button.Click += delegate { typed.Text = date.Value.StrDate + "\n" + number.Value; };
 
@@ -71,6 +72,25 @@ namespace Example
 			colorNames.SelectedItem = "Sky_blue";
 			form.Controls.Add(colorNames);
 			form.Controls.Add(swatch);
+
+			TreeView tree = new TreeView();
+			tree.Bounds = new Rectangle(300, 10, 180, 300);
+			form.Controls.Add(tree);
+			FileListView files = new FileListView();
+			files.View = View.Details;
+			files.Bounds = new Rectangle(490, 10, 400, 300);
+			form.Controls.Add(files);
+			tree.AfterSelect += delegate(object sender, TreeViewEventArgs e)
+			{
+				if (e.Node.Nodes.Count == 0)
+				{
+					ShellItem.FillTreeNode(e.Node, false);
+				}
+				files.RootShellItem = (ShellItem)e.Node.Tag;
+			};
+			new ShellItem(folder).FillTreeView(tree);
+			tree.SelectedNode = tree.Nodes[0];
+			tree.Nodes[0].Expand();
 
 			Application.Run(form);
 		}
