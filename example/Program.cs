@@ -92,6 +92,16 @@ namespace Example
 			tree.SelectedNode = tree.Nodes[0];
 			tree.Nodes[0].Expand();
 
+			ShellView view = new ShellView();
+			view.Bounds = new Rectangle(300, 320, 590, 310);
+			view.ViewMode = Win32Flags.FOLDERVIEWMODE.FVM_DETAILS;
+			form.Controls.Add(view);
+			TextBox extension = new TextBox();
+			extension.Bounds = new Rectangle(20, 320, 160, 24);
+			extension.TextChanged += delegate { view.Extension = extension.Text; };
+			form.Controls.Add(extension);
+			form.Shown += delegate { view.CurrentFolder = new ShellItem(folder).ISHF; };
+
 			Application.Run(form);
 		}
 	}

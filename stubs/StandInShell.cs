@@ -38,6 +38,14 @@ namespace Torridex.Win32Lib
 			return pidl;
 		}
 
+		public static byte[] Bytes(IList<string> names)
+		{
+			IntPtr pidl = Create(names);
+			byte[] bytes = ItemIDListManager.GetByteArray(pidl);
+			Marshal.FreeCoTaskMem(pidl);
+			return bytes;
+		}
+
 		public static List<string> Read(IntPtr pidl)
 		{
 			List<string> names = new List<string>();
@@ -340,7 +348,7 @@ namespace Torridex.Win32Lib
 
 		public void CreateViewObject(IntPtr hwndOwner, ref Guid riid, out IntPtr ppv)
 		{
-			throw new NotImplementedException();
+			ppv = StandInPidl.ComPointer(new StandInShellView(this), typeof(IShellView));
 		}
 
 		public void GetAttributesOf(uint cidl, IntPtr[] apidl, ref uint rgfInOut)

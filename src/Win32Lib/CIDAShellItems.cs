@@ -24,7 +24,7 @@ namespace Torridex.Win32Lib
         /// ファイルアイテムPIDLの数。
         /// つまり、格納されたPIDLの数 - 1。
         /// </summary>
-        public Int32 Count { get { return Marshal.ReadIntPtr(hGlb).ToInt32(); } }
+        public Int32 Count { get { return Marshal.ReadInt32(hGlb); } }
 
         /// <summary>フォルダPIDL。</summary>
         public IntPtr fqPIDLFolder { get { return this[0]; } }
@@ -77,7 +77,7 @@ namespace Torridex.Win32Lib
             // オフセットは「pCIDA からの相対位置。UINTで指定。」
             // pCIDA から 4 バイト目ポインタの指す先がオフセットだから、
             // HGLOBALとして扱う時は、pCIDA + 4 をポインタにする。
-            pOffset = new IntPtr(hGlb.ToInt32() + 4);
+            pOffset = hGlb + 4;
         }
 
         /// <summary>ファイルアイテムPIDLへのポインタを返す。</summary>
@@ -90,10 +90,8 @@ namespace Torridex.Win32Lib
             if ((0 <= i) && (i <= this.Count))
             {
                 // Each entry in the offset array is 4 bytes and relative to the start of the
-                // block, so entry i is read at pOffset + 4*i and added to hGlb. The ToInt32 calls
-                // assume addresses that fit in 32 bits.
-                IntPtr pidl = new IntPtr(
-                    hGlb.ToInt32() + Marshal.ReadIntPtr(pOffset, 4 * i).ToInt32());
+                // block, so entry i is read at pOffset + 4*i and added to hGlb.
+                IntPtr pidl = hGlb + Marshal.ReadInt32(pOffset, 4 * i);
 
                 // A PIDL whose first two-byte cb field is zero is an empty list and is reported as
                 // IntPtr.Zero.
