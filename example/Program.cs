@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Torridex.Win32Lib;
 using Torridex.Windows.Forms;
@@ -92,6 +93,24 @@ namespace Example
 			tree.SelectedNode = tree.Nodes[0];
 			tree.Nodes[0].Expand();
 
+			string[] commands = { "Cut", "Copy", "Paste", "Delete", "Properties" };
+			for (int i = 0; i < commands.Length; i++)
+			{
+				Button command = new Button();
+				command.Text = commands[i];
+				command.Bounds = new Rectangle(20 + 90 * (i % 3), 380 + 30 * (i / 3), 85, 26);
+				command.Click += delegate(object sender, EventArgs e) { RunCommand(((Button)sender).Text, files); };
+				form.Controls.Add(command);
+			}
+			files.MouseUp += delegate(object sender, MouseEventArgs e)
+			{
+				if (e.Button == MouseButtons.Right && files.RootShellItem != null)
+				{
+					SHFOP.PopupContextMenu(files.Handle, SHFOP.GetIContextMenu(files.RootShellItem.ISHF, Selection(files)));
+					files.RootShellItem = files.RootShellItem;
+				}
+			};
+
 			ShellView view = new ShellView();
 			view.Bounds = new Rectangle(300, 320, 590, 310);
 			view.ViewMode = Win32Flags.FOLDERVIEWMODE.FVM_DETAILS;
@@ -100,9 +119,53 @@ namespace Example
 			extension.Bounds = new Rectangle(20, 320, 160, 24);
 			extension.TextChanged += delegate { view.Extension = extension.Text; };
 			form.Controls.Add(extension);
-			form.Shown += delegate { view.CurrentFolder = new ShellItem(folder).ISHF; };
+			ShellItem viewFolder = new ShellItem(folder);
+			form.Shown += delegate { view.CurrentFolder = viewFolder.ISHF; };
 
 			Application.Run(form);
+		}
+
+		/// <summary>The selected items of the list as item ID lists relative to its folder.</summary>
+		static IntPtr[] Selection(FileListView files)
+		{
+			IShellFolder folder = files.RootShellItem.ISHF;
+			return files.GetSelectedItemDisplayNameList().Cast<string>().Select(name => ItemIDListManager.GetPIDL(folder, name)).ToArray();
+		}
+
+		/// <summary>Runs a context command on the selection; Paste goes into the list's folder.</summary>
+		static void RunCommand(string command, FileListView files)
+		{
+			ShellItem root = files.RootShellItem;
+			if (root == null)
+			{
+				return;
+			}
+			try
+			{
+				switch (command)
+				{
+					case "Cut":
+						SHFOP.CutShellItems(root.ISHF, Selection(files), false);
+						break;
+					case "Copy":
+						SHFOP.CopyShellItems(root.ISHF, Selection(files), false);
+						break;
+					case "Paste":
+						SHFOP.PasteShellItems(root.ISHFParent, new IntPtr[] { root.PIDL }, false);
+						break;
+					case "Delete":
+						SHFOP.DeleteShellItems(root.ISHF, Selection(files), true);
+						break;
+					case "Properties":
+						SHFOP.ShowPropertySheet(root.ISHF, Selection(files), false);
+						break;
+				}
+			}
+			catch (Exception e)
+			{
+				MessageBox.Show(e.Message, command);
+			}
+			files.RootShellItem = root;
 		}
 	}
 }

@@ -218,9 +218,104 @@ namespace Torridex.Win32Lib
 			return StandInImageList.Handle((uFlags & SHGFI_SMALLICON) != 0);
 		}
 
+		static List<string> NameList(IntPtr list)
+		{
+			List<string> names = new List<string>();
+			for (string name = Marshal.PtrToStringUni(list); list != IntPtr.Zero && name != ""; name = Marshal.PtrToStringUni(list))
+			{
+				names.Add(name.Replace('\\', '/'));
+				list += (name.Length + 1) * 2;
+			}
+			return names;
+		}
+
+		static bool Confirm(ushort flags, ushort flag, string question)
+		{
+			return (flags & flag) != 0 || MessageBox.Show(question, "Confirm", MessageBoxButtons.YesNo) == DialogResult.Yes;
+		}
+
+		/// <summary>
+		/// Moves, copies, deletes or renames the files of the double-NUL list pFrom. A copy or move
+		/// goes into the folder pTo, or to the matching name of pTo under FOF_MULTIDESTFILES.
+		/// </summary>
 		public static int SHFileOperation(ref Win32Structs.SHFILEOPSTRUCT lpFileOp)
 		{
-			throw new NotImplementedException();
+			const ushort MULTIDESTFILES = 0x1, NOCONFIRMATION = 0x10, ALLOWUNDO = 0x40, NOCONFIRMMKDIR = 0x200;
+			List<string> sources = NameList(lpFileOp.pFrom);
+			List<string> targets = NameList(lpFileOp.pTo);
+			ushort flags = lpFileOp.fFlags;
+			lpFileOp.fAnyOperationsAborted = 0;
+			bool multiple = (flags & MULTIDESTFILES) != 0;
+			if (sources.Count == 0 || lpFileOp.wFunc != (uint)Win32Flags.FileOperations.FO_DELETE && targets.Count < (multiple ? sources.Count : 1))
+			{
+				return 2;
+			}
+			try
+			{
+				for (int i = 0; i < sources.Count; i++)
+				{
+					string source = sources[i];
+					if (!StandInPidl.Exists(source))
+					{
+						return 2;
+					}
+					switch ((Win32Flags.FileOperations)lpFileOp.wFunc)
+					{
+						case Win32Flags.FileOperations.FO_DELETE:
+							if (!Confirm(flags, NOCONFIRMATION, "Delete " + source + "?"))
+							{
+								lpFileOp.fAnyOperationsAborted = 1;
+							}
+							else if ((flags & ALLOWUNDO) != 0)
+							{
+								StandInFiles.Trash(source);
+							}
+							else
+							{
+								StandInFiles.Remove(source);
+							}
+							break;
+						case Win32Flags.FileOperations.FO_RENAME:
+							string name = targets[0].IndexOf('/') < 0 ? Path.Combine(Path.GetDirectoryName(source), targets[0]) : targets[0];
+							if (StandInPidl.Exists(name))
+							{
+								return 0xB7;
+							}
+							StandInFiles.Move(source, name);
+							break;
+						default:
+							string folder = multiple ? Path.GetDirectoryName(targets[i]) : targets[0];
+							if (!Directory.Exists(folder))
+							{
+								if (!Confirm(flags, NOCONFIRMMKDIR, "Create the folder " + folder + "?"))
+								{
+									lpFileOp.fAnyOperationsAborted = 1;
+									continue;
+								}
+								Directory.CreateDirectory(folder);
+							}
+							string target = multiple ? targets[i] : Path.Combine(folder, Path.GetFileName(source));
+							if (StandInPidl.Exists(target) && !Confirm(flags, NOCONFIRMATION, "Replace " + target + "?"))
+							{
+								lpFileOp.fAnyOperationsAborted = 1;
+							}
+							else if (lpFileOp.wFunc == (uint)Win32Flags.FileOperations.FO_MOVE)
+							{
+								StandInFiles.Move(source, target);
+							}
+							else
+							{
+								StandInFiles.Copy(source, target);
+							}
+							break;
+					}
+				}
+			}
+			catch (IOException)
+			{
+				return 0x402;
+			}
+			return 0;
 		}
 
 		public static void SHChangeNotify(int wEventId, uint uFlags, IntPtr dwItem1, IntPtr dwItem2)

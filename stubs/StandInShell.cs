@@ -361,9 +361,24 @@ namespace Torridex.Win32Lib
 			rgfInOut = attributes;
 		}
 
-		public void GetUIObjectOf(IntPtr hwndOwner, int cidl, ref IntPtr apidl, ref Guid riid, out int rgfReserved, ref IUnknown ppv)
+		/// <summary>Gives the context menu of the cidl items whose lists start at apidl.</summary>
+		public unsafe void GetUIObjectOf(IntPtr hwndOwner, int cidl, ref IntPtr apidl, ref Guid riid, out int rgfReserved, ref IUnknown ppv)
 		{
-			throw new NotImplementedException();
+			rgfReserved = 0;
+			if (riid != ShellGUIDs.IID_IContextMenu)
+			{
+				throw new InvalidCastException(riid.ToString());
+			}
+			List<string> paths = new List<string>();
+			fixed (IntPtr* first = &apidl)
+			{
+				for (int i = 0; i < cidl; i++)
+				{
+					paths.Add(StandInPidl.PathOf(Child(first[i])));
+				}
+			}
+			IntPtr menu = new StandInContextMenu(paths).ToComObject();
+			ppv = (IUnknown)Marshal.GetTypedObjectForIUnknown(menu, ShellFunctions.GetShellFolderType());
 		}
 
 		public void GetDisplayNameOf(IntPtr pidl, uint uFlags, out Win32Structs.STRRET pName)

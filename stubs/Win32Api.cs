@@ -285,13 +285,109 @@ namespace Torridex.Win32Lib
 			return true;
 		}
 
-		public static IntPtr CreatePopupMenu() { throw new NotImplementedException(); }
-		public static bool DestroyMenu(IntPtr hMenu) { throw new NotImplementedException(); }
-		public static int GetMenuItemCount(IntPtr hMenu) { throw new NotImplementedException(); }
-		public static uint GetMenuState(IntPtr hMenu, uint uId, uint uFlags) { throw new NotImplementedException(); }
-		public static int GetMenuString(IntPtr hMenu, uint uIDItem, StringBuilder lpString, int nMaxCount, uint uFlag) { throw new NotImplementedException(); }
-		public static uint GetMenuItemID(IntPtr hMenu, int nPos) { throw new NotImplementedException(); }
-		public static uint TrackPopupMenuEx(IntPtr hMenu, Win32Flags.TPM uFlags, int x, int y, IntPtr hWnd, IntPtr lptpm) { throw new NotImplementedException(); }
+		public static IntPtr CreatePopupMenu()
+		{
+			return StandInMenus.Create();
+		}
+
+		public static bool DestroyMenu(IntPtr hMenu)
+		{
+			return StandInMenus.Destroy(hMenu);
+		}
+
+		public static int GetMenuItemCount(IntPtr hMenu)
+		{
+			List<StandInMenus.Entry> menu = StandInMenus.Get(hMenu);
+			return menu == null ? -1 : menu.Count;
+		}
+
+		/// <summary>Entries are enabled strings, so the state is 0; 0xFFFFFFFF for no such entry.</summary>
+		public static uint GetMenuState(IntPtr hMenu, uint uId, uint uFlags)
+		{
+			return Entry(hMenu, uId, uFlags) == null ? 0xFFFFFFFF : 0;
+		}
+
+		public static int GetMenuString(IntPtr hMenu, uint uIDItem, StringBuilder lpString, int nMaxCount, uint uFlag)
+		{
+			StandInMenus.Entry entry = Entry(hMenu, uIDItem, uFlag);
+			if (entry == null || nMaxCount <= 0)
+			{
+				return 0;
+			}
+			string text = entry.Text.Length < nMaxCount ? entry.Text : entry.Text.Substring(0, nMaxCount - 1);
+			lpString.Length = 0;
+			lpString.Append(text);
+			return text.Length;
+		}
+
+		public static uint GetMenuItemID(IntPtr hMenu, int nPos)
+		{
+			StandInMenus.Entry entry = Entry(hMenu, (uint)nPos, 0x400);
+			return entry == null ? 0xFFFFFFFF : entry.Id;
+		}
+
+		/// <summary>MF_BYPOSITION (0x400) picks an entry by position, otherwise by id.</summary>
+		static StandInMenus.Entry Entry(IntPtr hMenu, uint item, uint flags)
+		{
+			List<StandInMenus.Entry> menu = StandInMenus.Get(hMenu);
+			if (menu == null)
+			{
+				return null;
+			}
+			if ((flags & 0x400) != 0)
+			{
+				return item < menu.Count ? menu[(int)item] : null;
+			}
+			return menu.Find(entry => entry.Id == item);
+		}
+
+		/// <summary>
+		/// Shows the menu as a context menu at the screen point and waits until it closes. With
+		/// TPM_RETURNCMD it returns the chosen id, or 0. While it is open the owner's
+		/// ContextMenuStrip is this menu.
+		/// </summary>
+		public static uint TrackPopupMenuEx(IntPtr hMenu, Win32Flags.TPM uFlags, int x, int y, IntPtr hWnd, IntPtr lptpm)
+		{
+			uint chosen = 0;
+			Control owner = Control.FromHandle(hWnd);
+			ContextMenuStrip strip = new ContextMenuStrip();
+			foreach (StandInMenus.Entry entry in StandInMenus.Get(hMenu))
+			{
+				uint id = entry.Id;
+				strip.Items.Add(entry.Text).Click += delegate
+				{
+					chosen = id;
+					strip.Close();
+				};
+			}
+			ContextMenuStrip ownerStrip = owner == null ? null : owner.ContextMenuStrip;
+			if (owner != null)
+			{
+				owner.ContextMenuStrip = strip;
+			}
+			try
+			{
+				strip.Show(new System.Drawing.Point(x, y));
+				while (strip.Visible)
+				{
+					Application.DoEvents();
+				}
+			}
+			finally
+			{
+				if (owner != null)
+				{
+					owner.ContextMenuStrip = ownerStrip;
+				}
+				strip.Dispose();
+			}
+			if (chosen != 0 && (uFlags & Win32Flags.TPM.RETURNCMD) == 0 && owner != null)
+			{
+				Dispatch(hWnd, 0x0111, new IntPtr(chosen), IntPtr.Zero);
+				return 1;
+			}
+			return chosen;
+		}
 
 		/// <summary>Finds the first entry that matches a path, which may end in a wildcard.</summary>
 		public static IntPtr FindFirstFile(string lpFileName, out Win32Structs.WIN32_FIND_DATA lpFindFileData)

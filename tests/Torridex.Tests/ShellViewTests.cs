@@ -21,8 +21,16 @@ namespace Torridex.Tests
 			view.Dock = DockStyle.Fill;
 			form.Controls.Add(view);
 			form.Show();
-			view.CurrentFolder = new ShellItem(folder).ISHF;
+			Open(view, folder);
 			return view;
+		}
+
+		/// <summary>The ShellItem owns the folder object, so the form keeps it while the view shows it.</summary>
+		static void Open(ShellView view, string folder)
+		{
+			ShellItem item = new ShellItem(folder);
+			view.FindForm().Tag = item;
+			view.CurrentFolder = item.ISHF;
 		}
 
 		static ListView HostedList(ShellView view)
@@ -74,7 +82,7 @@ namespace Torridex.Tests
 				Assert.Equal(new[] { "a.txt", "link.txt", "sub" }, view.ItemDisplayNameList.Skip(1).OrderBy(n => n));
 				view.Extension = "log;.Dat";
 				Assert.Equal(new[] { "c.LOG", "sub" }, view.ItemDisplayNameList.Skip(1).OrderBy(n => n));
-				view.CurrentFolder = new ShellItem(tree["sub"]).ISHF;
+				Open(view, tree["sub"]);
 				Assert.Equal(new[] { "b.dat", "inner" }, view.ItemDisplayNameList.Skip(1).OrderBy(n => n));
 				view.Extension = "";
 				Assert.Equal(2, view.ItemCount);
@@ -91,7 +99,7 @@ namespace Torridex.Tests
 				form.Controls.Add(view);
 				form.Show();
 				view.ViewMode = Win32Flags.FOLDERVIEWMODE.FVM_DETAILS;
-				view.CurrentFolder = new ShellItem(tree.Root).ISHF;
+				Open(view, tree.Root);
 				Assert.Equal(View.Details, HostedList(view).View);
 				view.Size = new System.Drawing.Size(321, 123);
 				Assert.Equal(new System.Drawing.Size(321, 123), Control.FromHandle(view.ShellViewWnd).Size);

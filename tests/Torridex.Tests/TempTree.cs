@@ -1,10 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using Xunit;
-
-// Windows Forms wants its controls on one thread, so the tests run one at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Torridex.Tests
 {
