@@ -185,11 +185,20 @@ namespace Torridex.Tests
 				edit.Type("07");
 				edit.Press(Keys.Right);
 				Assert.Equal(DateTime.Today.Year / 100 * 100 + 7, edit.Value.IntYear);
+				TypedDValEdit full = OnForm(new TypedDValEdit(), form);
+				full.DisplayFormat = "yyyy/MM/dd";
+				full.SelectionOfYear = TSelectionOfYear.LastTwo;
+				full.Value.StrDate = "20190305";
+				full.Focus();
+				full.Type("24");
+				full.Press(Keys.Right);
+				Assert.Equal("2024/03/05", full.Text);
+				Assert.Equal(2024, full.Value.IntYear);
 			}
 		}
 
 		[Fact]
-		public void DValEditEnterMovesToTheNextControlWhenEnterNext()
+		public void DValEditEnterAndArrowsMoveToTheNextControlWhenAsked()
 		{
 			using (Form form = new Form())
 			{
@@ -200,6 +209,12 @@ namespace Torridex.Tests
 				Assert.True(edit.Focused);
 				edit.EnterNext = true;
 				edit.Press(Keys.Return);
+				Assert.True(next.Focused);
+				edit.Focus();
+				edit.Press(Keys.Down);
+				Assert.True(edit.Focused);
+				edit.ArrowNext = true;
+				edit.Press(Keys.Down);
 				Assert.True(next.Focused);
 			}
 		}
