@@ -342,9 +342,9 @@ namespace Torridex.Win32Lib
 		}
 
 		/// <summary>
-		/// Shows the menu as a context menu at the screen point and waits until it closes. With
-		/// TPM_RETURNCMD it returns the chosen id, or 0. While it is open the owner's
-		/// ContextMenuStrip is this menu.
+		/// Shows the menu as a context menu at the screen point and waits until it closes; returns
+		/// the chosen id (the library always asks TPM_RETURNCMD), or 0. While it is open the
+		/// owner's ContextMenuStrip is this menu.
 		/// </summary>
 		public static uint TrackPopupMenuEx(IntPtr hMenu, Win32Flags.TPM uFlags, int x, int y, IntPtr hWnd, IntPtr lptpm)
 		{
@@ -380,11 +380,6 @@ namespace Torridex.Win32Lib
 					owner.ContextMenuStrip = ownerStrip;
 				}
 				strip.Dispose();
-			}
-			if (chosen != 0 && (uFlags & Win32Flags.TPM.RETURNCMD) == 0 && owner != null)
-			{
-				Dispatch(hWnd, 0x0111, new IntPtr(chosen), IntPtr.Zero);
-				return 1;
 			}
 			return chosen;
 		}
