@@ -26,12 +26,12 @@ namespace Torridex.Win32Lib
 		/// <summary>Mono's own message dispatch, which also reaches NativeWindow subclasses.</summary>
 		public static IntPtr Dispatch(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam)
 		{
-			Type xplatUI = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
-			Type msgType = typeof(Control).Assembly.GetType("System.Windows.Forms.Msg");
-			MethodInfo send = xplatUI.GetMethod("SendMessage", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic, null,
-				new Type[] { typeof(IntPtr), msgType, typeof(IntPtr), typeof(IntPtr) }, null);
-			return (IntPtr)send.Invoke(null, new object[] { hWnd, Enum.ToObject(msgType, msg), wParam, lParam });
+			return (IntPtr)xplatSend.Invoke(null, new object[] { hWnd, Enum.ToObject(msgType, msg), wParam, lParam });
 		}
+
+		static readonly Type msgType = typeof(Control).Assembly.GetType("System.Windows.Forms.Msg");
+		static readonly MethodInfo xplatSend = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("SendMessage",
+			BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic, null, new Type[] { typeof(IntPtr), msgType, typeof(IntPtr), typeof(IntPtr) }, null);
 
 		/// <summary>Sends a WM_NOTIFY-style structure to a control the way its parent reflects it.</summary>
 		public static void Notify(Control control, int msg, object nmhdr)
