@@ -666,13 +666,12 @@ namespace Torridex.Win32Lib
 				bool flag = true;
 				if(onPreparedEvent != null)
 				{
-					// A handler may set flag to false to cancel. This check runs before the target
-					// folder is created, but the flag is only tested later, so a cancelled move
-					// can still create the folder.
+					// A handler may set flag to false to cancel; a cancelled move then creates
+					// no target folder and asks nothing.
 					onPreparedEvent(null, ref flag);
 				}
 				//移動先フォルダが存在しなければ作成する
-				if(OperationF == Win32Flags.TwFuncOption.wMOVE &&
+				if(flag && OperationF == Win32Flags.TwFuncOption.wMOVE &&
 					(Options & Win32Flags.TfFlagsOption.MULTIDESTFILES) == 0 &&
 					!Directory.Exists(ToFolder))
 				{
@@ -1255,10 +1254,10 @@ namespace Torridex.Win32Lib
 			{
 				System.Globalization.NumberFormatInfo dnfi = new System.Globalization.NumberFormatInfo();
 				dnfi.NumberDecimalDigits = 0;
-				// Rounds half up: 1536 bytes gives 1.5 + 0.5 = 2, shown as "2 KB". 0 decimal
+				// Rounds half up: 1536 bytes gives (1536 + 512) / 1024 = 2, shown as "2 KB". 0 decimal
 				// digits keeps the "n" format free of fractions while keeping group separators,
 				// e.g. "1,234 KB".
-				sSize = System.Convert.ToInt64(lSize / 1024.0 + 0.5).ToString("n", dnfi);
+				sSize = ((lSize + 512) / 1024).ToString("n", dnfi);
 			}
 			return sSize + " KB";
 		}

@@ -135,6 +135,11 @@ namespace Torridex.Tests
 				Assert.Contains("year", raised);
 				Assert.Contains("month", raised);
 				Assert.Contains("day", raised);
+				edit.Press(Keys.Home);
+				edit.Type("19");
+				edit.Press(Keys.End);
+				Assert.Equal("1924/05/17", edit.Text);
+				Assert.Equal("19240517", edit.Value.StrDate);
 			}
 		}
 
@@ -164,8 +169,10 @@ namespace Torridex.Tests
 			value.IntMonth = 2;
 			Assert.Throws<InvalidDayDataException>(() => value.IntDay = 31);
 			Assert.Throws<InvalidMonthDataException>(() => value.IntMonth = 13);
-			value.StrDate = "20240229";
-			Assert.Equal(29, value.IntDay);
+			value.StrDate = "20240131";
+			Assert.Throws<InvalidDayDataException>(() => value.IntMonth = 2);
+			Assert.Equal("20240229", value.StrDate);
+			Assert.Equal(20240229, value.IntDate);
 		}
 
 		[Fact]

@@ -116,6 +116,9 @@ namespace Torridex.Tests
 					Assert.False(SHFOP.Execute());
 					Assert.True(SHFOP.Abort);
 					Assert.True(File.Exists(tree["a.txt"]));
+					Prepare(Win32Flags.TwFuncOption.wMOVE, tree["new"], Win32Flags.TfFlagsOption.NOCONFIRMMKDIR, tree["a.txt"]);
+					Assert.False(SHFOP.Execute());
+					Assert.False(Directory.Exists(tree["new"]));
 				}
 				finally
 				{

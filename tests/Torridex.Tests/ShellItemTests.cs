@@ -272,6 +272,7 @@ namespace Torridex.Tests
 				Assert.Equal("0 KB", SHFOP.formatKBSize(0));
 				Assert.Equal("1 KB", SHFOP.formatKBSize(1));
 				Assert.Equal("2 KB", SHFOP.formatKBSize(1536));
+				Assert.Equal(new[] { "1 KB", "1 KB", "3 KB" }, new long[] { 1024, 1535, 3072 }.Select(SHFOP.formatKBSize));
 				Assert.Equal("1,234 KB", SHFOP.formatKBSize(1234 * 1024));
 				Win32Structs.WIN32_FIND_DATA data = new Win32Structs.WIN32_FIND_DATA();
 				string path = tree["sub/*.dat"];

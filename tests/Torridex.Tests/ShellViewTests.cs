@@ -61,7 +61,12 @@ namespace Torridex.Tests
 				view.FocusedItemIndex = sub;
 				Assert.Equal(sub, view.FocusedItemIndex);
 				Assert.Equal(tree["a.txt"], view[a].Path);
-				Assert.Equal(a + 1, view.GetIndexFromFqPIDL(ItemIDListManager.GetFqPIDL(tree["a.txt"])));
+				IntPtr pidlA = ItemIDListManager.GetFqPIDL(tree["a.txt"]);
+				Assert.Equal(a + 1, view.GetIndexFromFqPIDL(pidlA));
+				GC.Collect();
+				GC.WaitForPendingFinalizers();
+				Assert.Equal(a, view.GetChildIndexFromFqPIDL(pidlA));
+				Assert.Equal(tree["a.txt"], ItemIDListManager.GetPath(pidlA));
 				Assert.Equal(-1, view.GetIndexFromDisplayName("missing"));
 				Assert.Equal(new[] { Path.GetFileName(tree.Root), "a.txt" }, view.ShellItemList.Take(2).Select(i => i.DisplayName));
 				view.ApplySelectionType(a, Win32Flags.SVSIF.SVSI_DESELECT);

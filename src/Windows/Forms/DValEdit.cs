@@ -1214,6 +1214,7 @@ using System.Runtime.InteropServices;
 		/// </summary>
 		public virtual void SetCurrPosToHome() {
 			if (this.fAreaList.Count == 0) { return; }
+			this.RefreshCurrValue();
 			for(int i = 0; i < this.fAreaList.Count; i++) {
 				if (this.fAreaList[i] != null) {
 					this.fCurrArea = i;
@@ -1229,6 +1230,7 @@ using System.Runtime.InteropServices;
 		/// </summary>
 		public virtual void SetCurrPosToEnd() {
 			if (this.fAreaList.Count == 0) { return; }
+			this.RefreshCurrValue();
 			for(int i = this.fAreaList.Count - 1; i >= 0; i--) {
 				if (this.fAreaList[i] != null) {
 					// End places the caret one position past the last area rather than on its last

@@ -791,7 +791,7 @@ namespace Torridex.Windows.Forms
 			// reloads the list twice.
 			if (ShellItemList != null && ShellItemList.Count > 0) {
 				// itemから調べる
-				ShellItem si = new ShellItem(pidlFq);
+				ShellItem si = new ShellItem(ItemIDListManager.Copy(pidlFq));
 				string strName = si.DisplayName;
 				int count = itemList.Count;
 				for (int i = 0; i < count; i++) {

@@ -1105,6 +1105,7 @@ namespace Torridex.Windows.Forms
                 DateChangedEventArgs e = new DateChangedEventArgs(_Int_mday, dy, _Str_mday, newStr, TDatePart.Day);
                 _Int_mday = dy;
                 this._Str_mday = newStr;
+                this.CalcF_Date();
 
                 // Error 勧告用にここ（内部関数）からイベント実行
                 this.OnDayChanged(e);
