@@ -90,7 +90,8 @@ namespace Example
 				files.RootShellItem = (ShellItem)e.Node.Tag;
 			};
 			new ShellItem(folder).FillTreeView(tree);
-			tree.SelectedNode = tree.Nodes[0];
+			// A ListView filled before its form is shown loses its header row under Mono.
+			form.Shown += delegate { tree.SelectedNode = tree.Nodes[0]; };
 			tree.Nodes[0].Expand();
 
 			string[] commands = { "Cut", "Copy", "Paste", "Delete", "Properties" };

@@ -318,8 +318,10 @@ namespace Torridex.Win32Lib
 			return 0;
 		}
 
+		/// <summary>Any change makes the open shell views list their folder again.</summary>
 		public static void SHChangeNotify(int wEventId, uint uFlags, IntPtr dwItem1, IntPtr dwItem2)
 		{
+			StandInShellView.RefreshOpenViews();
 		}
 	}
 

@@ -141,6 +141,11 @@ namespace Torridex.Win32Lib
 					ShowProperties(paths[0]);
 					break;
 			}
+			if (verb == Empty || verb == Paste || verb == Delete)
+			{
+				// SHCNE_ALLEVENTS with flag 3, as SHFOP sends it: the open shell views show the change.
+				ShellApi.SHChangeNotify(0x7FFFFFFF, 3, IntPtr.Zero, IntPtr.Zero);
+			}
 		}
 
 		static void ShowProperties(string path)

@@ -16,6 +16,9 @@ namespace Torridex.Win32Lib
 		const uint SVSI_SELECT = 0x1, SVSI_DESELECTOTHERS = 0x4, SVSI_ENSUREVISIBLE = 0x8, SVSI_FOCUSED = 0x10;
 		const int WM_NOTIFY = 0x4E;
 
+		/// <summary>The views with a window, which SHChangeNotify lists again.</summary>
+		static readonly List<StandInShellView> open = new List<StandInShellView>();
+
 		private readonly StandInShellFolder folder;
 		private Win32Structs.FOLDERSETTINGS settings;
 		private IShellBrowser browser;
@@ -82,6 +85,18 @@ namespace Torridex.Win32Lib
 			return 0;
 		}
 
+		/// <summary>Lists the folder of each open view again; a view whose folder is gone keeps its rows.</summary>
+		public static void RefreshOpenViews()
+		{
+			foreach (StandInShellView view in open.ToArray())
+			{
+				if (view.folder.Names.Count == 0 || Directory.Exists(view.folder.Path))
+				{
+					view.Refresh();
+				}
+			}
+		}
+
 		ListViewItem Row(string name)
 		{
 			List<string> names = new List<string>(folder.Names);
@@ -136,6 +151,7 @@ namespace Torridex.Win32Lib
 			container.Controls.Add(list);
 			Control.FromHandle(owner).Controls.Add(container);
 			Refresh();
+			open.Add(this);
 			handleOfCreatedWindow = container.Handle;
 			return 0;
 		}
@@ -152,6 +168,7 @@ namespace Torridex.Win32Lib
 
 		public uint DestroyViewWindow()
 		{
+			open.Remove(this);
 			if (container != null)
 			{
 				container.Dispose();

@@ -343,8 +343,8 @@ namespace Torridex.Win32Lib
 
 		/// <summary>
 		/// Shows the menu as a context menu at the screen point and waits until it closes; returns
-		/// the chosen id (the library always asks TPM_RETURNCMD), or 0. While it is open the
-		/// owner's ContextMenuStrip is this menu.
+		/// the chosen id (the library always asks TPM_RETURNCMD), or 0 when Escape or a click
+		/// outside closes it. While it is open the owner's ContextMenuStrip is this menu.
 		/// </summary>
 		public static uint TrackPopupMenuEx(IntPtr hMenu, Win32Flags.TPM uFlags, int x, int y, IntPtr hWnd, IntPtr lptpm)
 		{
@@ -365,6 +365,8 @@ namespace Torridex.Win32Lib
 			{
 				owner.ContextMenuStrip = strip;
 			}
+			PopupCloser closer = new PopupCloser(strip);
+			Application.AddMessageFilter(closer);
 			try
 			{
 				strip.Show(new System.Drawing.Point(x, y));
@@ -375,6 +377,7 @@ namespace Torridex.Win32Lib
 			}
 			finally
 			{
+				Application.RemoveMessageFilter(closer);
 				if (owner != null)
 				{
 					owner.ContextMenuStrip = ownerStrip;
@@ -448,6 +451,37 @@ namespace Torridex.Win32Lib
 		{
 			ppstm = new StandInStream(hGlobal, fDeleteOnRelease);
 			return Win32Flags.S_OK;
+		}
+	}
+
+	/// <summary>
+	/// Closes a popup on Escape or on a mouse button pressed outside it, and swallows that
+	/// message. Mono does this only in its own message loop, which Application.DoEvents skips;
+	/// DoEvents still hands every message to the message filters. Like that loop it calls Mono's
+	/// Dismiss, which also ends the menu's hold on the keyboard that Close leaves in place.
+	/// </summary>
+	class PopupCloser : IMessageFilter
+	{
+		const int WM_KEYDOWN = 0x100, WM_LBUTTONDOWN = 0x201, WM_RBUTTONDOWN = 0x204, WM_MBUTTONDOWN = 0x207;
+		static readonly MethodInfo dismiss = typeof(ToolStripDropDown).GetMethod("Dismiss", BindingFlags.Instance | BindingFlags.NonPublic,
+			null, new Type[] { typeof(ToolStripDropDownCloseReason) }, null);
+
+		private readonly ToolStripDropDown popup;
+
+		public PopupCloser(ToolStripDropDown popup)
+		{
+			this.popup = popup;
+		}
+
+		public bool PreFilterMessage(ref Message m)
+		{
+			bool escape = m.Msg == WM_KEYDOWN && (Keys)m.WParam.ToInt32() == Keys.Escape;
+			bool outside = (m.Msg == WM_LBUTTONDOWN || m.Msg == WM_RBUTTONDOWN || m.Msg == WM_MBUTTONDOWN) && m.HWnd != popup.Handle;
+			if (escape || outside)
+			{
+				dismiss.Invoke(popup, new object[] { escape ? ToolStripDropDownCloseReason.Keyboard : ToolStripDropDownCloseReason.AppClicked });
+			}
+			return escape || outside;
 		}
 	}
 

@@ -11,7 +11,7 @@ namespace Torridex.Tests
 {
 	public class SHFOPTests
 	{
-		static void Prepare(Win32Flags.TwFuncOption operation, string toFolder, Win32Flags.TfFlagsOption options, params string[] from)
+		internal static void Prepare(Win32Flags.TwFuncOption operation, string toFolder, Win32Flags.TfFlagsOption options, params string[] from)
 		{
 			SHFOP.FromFFList.Clear();
 			SHFOP.FromFFList.AddRange(from);
@@ -211,6 +211,50 @@ namespace Torridex.Tests
 				{
 					sheet.Dispose();
 				}
+			}
+		}
+
+		/// <summary>Queues a key or a click for a window as X does; SendKeys needs a window manager.</summary>
+		static void Post(Control target, int msg, int wParam)
+		{
+			Type xplat = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
+			Type msgType = typeof(Control).Assembly.GetType("System.Windows.Forms.Msg");
+			xplat.GetMethod("PostMessage", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public, null, new[] { typeof(IntPtr), msgType, typeof(IntPtr), typeof(IntPtr) }, null)
+				.Invoke(null, new object[] { target.Handle, Enum.ToObject(msgType, msg), new IntPtr(wParam), IntPtr.Zero });
+		}
+
+		[Fact]
+		public void EscapeOrAClickOutsideClosesThePopupMenuAndNothingRuns()
+		{
+			using (TempTree tree = new TempTree())
+			using (Form form = new Form())
+			using (ShellItem item = new ShellItem(tree.Root))
+			{
+				form.Show();
+				string[] before = Directory.GetFileSystemEntries(tree.Root, "*", SearchOption.AllDirectories);
+				// WM_KEYDOWN with Escape, then WM_LBUTTONDOWN on the form beside the menu.
+				foreach (int msg in new[] { 0x100, 0x201 })
+				{
+					int ticks = 0;
+					Timer timer = new Timer();
+					timer.Interval = 100;
+					timer.Tick += delegate
+					{
+						if (form.ContextMenuStrip != null && ticks++ == 0)
+						{
+							Post(form, msg, msg == 0x100 ? (int)Keys.Escape : 1);
+						}
+						else if (ticks > 30)
+						{
+							form.ContextMenuStrip.Close();
+						}
+					};
+					timer.Start();
+					SHFOP.PopupContextMenu(form.Handle, SHFOP.GetIContextMenu(item.ISHF, new[] { ItemIDListManager.GetPIDL(item.ISHF, "sub") }));
+					timer.Dispose();
+					Assert.InRange(ticks, 1, 30);
+				}
+				Assert.Equal(before, Directory.GetFileSystemEntries(tree.Root, "*", SearchOption.AllDirectories));
 			}
 		}
 

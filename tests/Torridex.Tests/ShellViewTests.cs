@@ -71,6 +71,9 @@ namespace Torridex.Tests
 				Assert.Equal(new[] { Path.GetFileName(tree.Root), "a.txt" }, view.ShellItemList.Take(2).Select(i => i.DisplayName));
 				view.ApplySelectionType(a, Win32Flags.SVSIF.SVSI_DESELECT);
 				Assert.Equal(new[] { "sub" }, view.SelectedDisplayNames);
+				SHFOPTests.Prepare(Win32Flags.TwFuncOption.wDELETE, "", Win32Flags.TfFlagsOption.NOCONFIRMATION, tree["link.txt"]);
+				Assert.True(SHFOP.Execute());
+				Assert.DoesNotContain("link.txt", view.ItemDisplayNameList);
 			}
 		}
 
