@@ -129,8 +129,7 @@ namespace Example
 		/// <summary>The selected items of the list as item ID lists relative to its folder.</summary>
 		static IntPtr[] Selection(FileListView files)
 		{
-			IShellFolder folder = files.RootShellItem.ISHF;
-			return files.GetSelectedItemDisplayNameList().Cast<string>().Select(name => ItemIDListManager.GetPIDL(folder, name)).ToArray();
+			return files.GetSelectedItemRelativePIDLList().Cast<IntPtr>().ToArray();
 		}
 
 		/// <summary>Runs a context command on the selection; Paste goes into the list's folder.</summary>

@@ -59,7 +59,11 @@ namespace Torridex.Tests
 				list.Items[4].Selected = true;
 				Assert.Equal(new[] { tree["a.txt"], tree["c.dat"] }, list.GetSelectedItemPathList().Cast<string>());
 				Assert.Equal(new[] { "a.txt", "c.dat" }, list.GetSelectedItemDisplayNameList().Cast<string>());
-				Assert.Equal(2, list.GetSelectedItemRelativePIDLList().Count);
+				IntPtr[] pidls = list.GetSelectedItemRelativePIDLList().Cast<IntPtr>().ToArray();
+				GC.Collect();
+				GC.WaitForPendingFinalizers();
+				GC.KeepAlive(new string('x', 4096));
+				Assert.Equal(new[] { tree["a.txt"], tree["c.dat"] }, pidls.Select(p => ItemIDListManager.GetPath(ItemIDListManager.Concatenate(list.RootShellItem.PIDLFQ, p))));
 				Assert.Equal(new[] { 2, 4 }, list.SelectedShellItemIndices.Cast<int>());
 				Assert.Equal(new[] { 2, 4 }, changes.Select(c => c.Index));
 				Assert.All(changes, c => Assert.Equal((uint)Win32Enums.LVIS.SELECTED, c.NewState & (uint)Win32Enums.LVIS.SELECTED));

@@ -222,7 +222,7 @@ namespace Torridex.Windows.Forms
 					{
 						Torridex.Win32Lib.ShellItem item = 
 							this.rootShellItem.GetVirtualListViewShellItem(i);
-						al.Add(item.PIDL);
+						al.Add(ItemIDListManager.Copy(item.PIDL));
 					}
 				}
 			}
