@@ -23,9 +23,9 @@ namespace Torridex
 			int IsMemberOf([MarshalAs(UnmanagedType.LPWStr)] string pwszPath, [MarshalAs(UnmanagedType.U4)] int dwAttrib);
 			/// <summary>
 			/// Without PreserveSig a failing HRESULT is thrown as an exception and the out values
-			/// are not to be read; cchMax is the buffer size in characters.
+			/// are not to be read; pwszIconFile is the caller's buffer of cchMax characters.
 			/// </summary>
-			void GetOverlayInfo([MarshalAs(UnmanagedType.LPWStr)] out string pwszIconFile, int cchMax, out int pIndex, [MarshalAs(UnmanagedType.U4)] out Win32Flags.ISIOI pdwFlags);
+			void GetOverlayInfo([MarshalAs(UnmanagedType.LPWStr)] System.Text.StringBuilder pwszIconFile, int cchMax, out int pIndex, [MarshalAs(UnmanagedType.U4)] out Win32Flags.ISIOI pdwFlags);
 			void GetPriority(out int pPriority);
 		}
 
@@ -168,7 +168,7 @@ namespace Torridex
 				[In, MarshalAs(UnmanagedType.U4)]
 				uint reserved, 
 				[In]
-				ref IntPtr functionPointer, 
+				IntPtr functionPointer, 
 				[In]
 				IntPtr lparam);
 

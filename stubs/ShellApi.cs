@@ -235,6 +235,31 @@ namespace Torridex.Win32Lib
 		}
 
 		/// <summary>
+		/// The new name of a rename whose target may hold wildcards: '?' keeps the source name's
+		/// character at that place, '*' the rest of the source name before its extension.
+		/// </summary>
+		static string RenamedName(string source, string pattern)
+		{
+			string stem = Path.GetFileNameWithoutExtension(source);
+			StringBuilder name = new StringBuilder();
+			int at = 0;
+			foreach (char c in pattern)
+			{
+				if (c == '*')
+				{
+					name.Append(at < stem.Length ? stem.Substring(at) : "");
+					at = Math.Max(at, stem.Length);
+				}
+				else
+				{
+					name.Append(c != '?' ? c.ToString() : at < source.Length ? source[at].ToString() : "");
+					at++;
+				}
+			}
+			return name.ToString();
+		}
+
+		/// <summary>
 		/// Moves, copies, deletes or renames the files of the double-NUL list pFrom. A copy or move
 		/// goes into the folder pTo, or to the matching name of pTo under FOF_MULTIDESTFILES.
 		/// </summary>
@@ -277,6 +302,7 @@ namespace Torridex.Win32Lib
 							break;
 						case Win32Flags.FileOperations.FO_RENAME:
 							string name = targets[0].IndexOf('/') < 0 ? Path.Combine(Path.GetDirectoryName(source), targets[0]) : targets[0];
+							name = Path.Combine(Path.GetDirectoryName(name), RenamedName(Path.GetFileName(source), Path.GetFileName(name)));
 							if (StandInPidl.Exists(name))
 							{
 								return 0xB7;

@@ -183,7 +183,7 @@ namespace Torridex.Win32Lib
 			return 0;
 		}
 
-		public uint AddPropertySheetPages(uint reserved, ref IntPtr functionPointer, IntPtr lparam)
+		public uint AddPropertySheetPages(uint reserved, IntPtr functionPointer, IntPtr lparam)
 		{
 			return E_NOTIMPL;
 		}

@@ -542,7 +542,7 @@ namespace Torridex.Win32Lib {
                 return gfAttributes;
             }
             try {
-                IShlFldr.GetAttributesOf(1,
+                IShlFldr.GetAttributesOf((uint)PIDLs.Length,
                     PIDLs, ref gfAttributes);
                 return gfAttributes;
             }
@@ -845,6 +845,8 @@ namespace Torridex.Win32Lib {
                 IShlFldr.EnumObjects(IntPtr.Zero, grfFlags, out ptr);
                 // ユーザー用オブジェクトを IEnumIDList にコンバート
                 Object IUObj = (Object)Marshal.GetTypedObjectForIUnknown(ptr, ShellFunctions.GetEnumIDListType());
+                // The wrapper holds its own reference, so the one EnumObjects handed out is released.
+                Marshal.Release(ptr);
                 // 型を特定
                 IEnumIDList ieIDList = (IEnumIDList)IUObj;
                 return ieIDList;
@@ -1392,6 +1394,10 @@ namespace Torridex.Win32Lib {
                 if (_fqPidl != IntPtr.Zero) {
                     FreePIDL(_fqPidl);
                     _fqPidl = IntPtr.Zero;
+                }
+                if (_ishfCurr != null && _ishfCurr != _ishfParent) {
+                    Marshal.ReleaseComObject(_ishfCurr);
+                    _ishfCurr = null;
                 }
                 if (_ishfParent != null) {
                     Marshal.ReleaseComObject(_ishfParent);

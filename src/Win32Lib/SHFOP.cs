@@ -295,15 +295,15 @@ namespace Torridex.Win32Lib
 				IntPtr pitem = ItemIDListManager.GetPIDL(desktopFolder, path);
 				try
 				{
-					return (IShellFolder)ItemIDListManager.GetIShlFldr(desktopFolder, pitem);
+					IShellFolder ishfCurr = (IShellFolder)ItemIDListManager.GetIShlFldr(desktopFolder, pitem);
+					// The desktop folder is released only after a bind that succeeded. If binding
+					// throws, the catch below returns the desktop folder, still held.
+					Marshal.ReleaseComObject(desktopFolder);
+					return ishfCurr;
 				}
 				finally
 				{
 					ItemIDListManager.FreePIDL(pitem);
-					// The desktop folder is released only after the bind, whether or not it
-					// succeeded. If binding throws, the catch below returns this already released
-					// desktopFolder.
-					Marshal.ReleaseComObject(desktopFolder);
 				}
 			}
 			catch
@@ -374,6 +374,7 @@ namespace Torridex.Win32Lib
 			finally
 			{
 				Marshal.ReleaseComObject(ishfCurr);
+				ItemIDListManager.FreePIDL(pidl);
 			}
 		}
 		/// <summary>
@@ -403,8 +404,13 @@ namespace Torridex.Win32Lib
 		private static void extractWildCardedFilesFromDirectory(string wildCard)
 		{
 			// Only the file-name part may contain wildcards. The directory must exist, or GetFiles
-			// throws and Execute returns false.
+			// throws and Execute returns false. A name without a directory part is expanded in
+			// the current directory.
 			string dirName = Path.GetDirectoryName(wildCard);
+			if(dirName == "")
+			{
+				dirName = ".";
+			}
 			DirectoryInfo dirInfo = new DirectoryInfo(dirName);
 			FileInfo[] fileInfos = dirInfo.GetFiles(Path.GetFileName(wildCard));
 			foreach(FileInfo info in fileInfos)
@@ -827,17 +833,18 @@ namespace Torridex.Win32Lib
 						fromFiles += fileName + '\0';
 					}
 				}
+				string toFolder = ToFolder;
 				if(OperationF == Win32Flags.TwFuncOption.wRENAME)
 				{
 					string renameName = Path.GetFileName(ToFolder);
-					// Catches names of the form "*.ext". Insert returns a new string that is
-					// discarded, so ToFolder is passed on unchanged.
+					// Catches names of the form "*.ext", which go on as "?*.ext" in the same
+					// folder; ToFolder itself stays as it was set.
 					if(renameName.IndexOf(".") == 1 && renameName[0] == '*')
 					{
-						renameName.Insert(ToFolder.IndexOf("*"), "?");
+						toFolder = ToFolder.Substring(0, ToFolder.Length - renameName.Length) + renameName.Insert(renameName.IndexOf("*"), "?");
 					}
 				}
-				string toFolder = ToFolder + '\0';
+				toFolder += '\0';
 				return execute(fromFiles, toFolder);
 			}
 			catch

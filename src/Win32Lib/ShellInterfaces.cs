@@ -64,7 +64,7 @@ namespace Torridex
 			[PreserveSig]
 			uint GetCurrentInfo(ref Win32Structs.FOLDERSETTINGS pfs);
 			[PreserveSig]
-			uint AddPropertySheetPages([In, MarshalAs(UnmanagedType.U4)] uint reserved, [In] ref IntPtr functionPointer, [In] IntPtr lparam);
+			uint AddPropertySheetPages([In, MarshalAs(UnmanagedType.U4)] uint reserved, [In] IntPtr functionPointer, [In] IntPtr lparam);
 			[PreserveSig]
 			uint SaveViewState();
 			[PreserveSig]

@@ -336,6 +336,7 @@ namespace Torridex.Win32Lib
 						}
 					}
 				}
+				ShellFunctions.ReleaseComObject(ieidl);
 				return fileSizeSum;
 			}
 			else
@@ -390,9 +391,14 @@ namespace Torridex.Win32Lib
 						Win32Structs.LVITEM lvI = new Win32Structs.LVITEM();
 						lvI.iItem = item.Index;
 						if(!Win32Macro.ListView_GetItem(listView.Handle, ref lvI))
+						{
+							si.Dispose();
 							continue;
+						}
 						SetStateMaskToLVITEM(si.DispAttributes, ref lvI);
 						Win32Macro.ListView_SetItem(listView.Handle, ref lvI);
+						// The row keeps only its texts, so the item and its pidl go now.
+						si.Dispose();
 					}
 					catch(Exception e)
 					{
@@ -775,8 +781,8 @@ namespace Torridex.Win32Lib
 		}
 
 		/// <summary>
-		/// Frees both pidls of the deleted row and removes it from the cache. Out-of-range or
-		/// already-null rows are ignored.
+		/// Frees both pidls of the deleted row and removes it from the cache, so the rows after it
+		/// move up one as the list view's do. Out-of-range or already-null rows are ignored.
 		/// </summary>
 		public void LVNDeleteItem(ref Message msg)
 		{
@@ -787,8 +793,8 @@ namespace Torridex.Win32Lib
 			ShellItemInfo subItem =(ShellItemInfo) svItemArrayList[item];
 			ItemIDListManager.FreePIDL(subItem.RelativePidl);
 			ItemIDListManager.FreePIDL(subItem.AbsolutePidl);
-			svItemArrayList.RemoveAt(item);
 			svItemArrayList[item] = null;
+			svItemArrayList.RemoveAt(item);
 		}
 
 		public void LVNDeleteAllItems(ref Message msg)
@@ -993,8 +999,8 @@ namespace Torridex.Win32Lib
 
 		/// <summary>
 		/// Queries shell attributes through the parent folder. Returns 0 when there is no parent or
-		/// on any error. A removable drive root is asked for a fixed flag set. Every other item is
-		/// asked for every flag defined in SFGAO.
+		/// on any error. A removable or optical drive root is asked for a fixed flag set. Every other
+		/// item is asked for every flag defined in SFGAO.
 		/// </summary>
 		private uint GetAttributes()
 		{
@@ -1016,7 +1022,7 @@ namespace Torridex.Win32Lib
 				}
 				Win32Flags.SFGAO value = Win32Flags.SFGAO.None;
 				// CDROM か リムーバブル ドライブか
-				if(drive != null && drive.DriveType == DriveType.Removable && path.EndsWith(":\\"))
+				if(drive != null && (drive.DriveType == DriveType.Removable || drive.DriveType == DriveType.CDRom) && path.EndsWith(":\\"))
 				{
 					// CDROM だと、SFGAO_FINDDATA が FALSE になるので、これを含めるとポカになる
 					value = Win32Flags.SFGAO.SFGAO_GHOSTED | Win32Flags.SFGAO.SFGAO_LINK | Win32Flags.SFGAO.SFGAO_FILESYSANCESTOR | Win32Flags.SFGAO.SFGAO_FOLDER | Win32Flags.SFGAO.SFGAO_FILESYSTEM | Win32Flags.SFGAO.SFGAO_HASSUBFOLDER | Win32Flags.SFGAO.SFGAO_REMOVABLE;
@@ -1561,7 +1567,7 @@ namespace Torridex.Win32Lib
 							if(__isDrive(shifY))
 							{
 								result = order * ShellItem.ShellItemInfoComparerHelper.CompareType(shifX, shifY);
-								if(result != 0)
+								if(result == 0)
 									result = order * ItemIDListManager.ComparePIDLs(shifX.ShellFolder, shifX.AbsolutePidl, shifY.AbsolutePidl);
 							}
 							else if(__isMyComputerFolder(shifX))
@@ -1718,16 +1724,19 @@ namespace Torridex.Win32Lib
 				return;
 			if(treeView.TopNode.Tag == null)
 				return;
+			IntPtr fqPIDL = IntPtr.Zero;
+			List<IntPtr> fqPIDLList = new List<IntPtr>();
+			IShellFolder iDeskTopSF = null;
 			treeView.BeginUpdate();
 			try
 			{
 				TreeNode foundTreeNode = treeView.TopNode;
 
-				IntPtr fqPIDL = ItemIDListManager.GetFqPIDL(fullPath);
+				fqPIDL = ItemIDListManager.GetFqPIDL(fullPath);
 				if(fqPIDL == IntPtr.Zero)
 					return;
-				List<IntPtr> fqPIDLList = ItemIDListManager.GetFqPIDLListFromFqPIDL(fqPIDL);
-				IShellFolder iDeskTopSF = ShellFunctions.GetDesktopFolder();
+				fqPIDLList = ItemIDListManager.GetFqPIDLListFromFqPIDL(fqPIDL);
+				iDeskTopSF = ShellFunctions.GetDesktopFolder();
 				for(int i = 0; i < fqPIDLList.Count; i++)
 				{
 					foundTreeNode = SearchTreeNode(iDeskTopSF, fqPIDLList[i], foundTreeNode);
@@ -1742,6 +1751,11 @@ namespace Torridex.Win32Lib
 			finally
 			{
 				treeView.EndUpdate();
+				// The lists and the desktop folder serve only the search.
+				foreach(IntPtr pidl in fqPIDLList)
+					ItemIDListManager.FreePIDL(pidl);
+				ItemIDListManager.FreePIDL(fqPIDL);
+				ShellFunctions.ReleaseComObject(iDeskTopSF);
 			}
 		}
 
@@ -1831,6 +1845,8 @@ namespace Torridex.Win32Lib
 										// Only the first result matters here. Whether that child
 										// exists decides if the plus button is shown.
 										hasSubFolder = (pEnumIDList_Sub_items.Next(1, out rgelt_[0], ref pceltFetched_) == Win32Flags.S_OK);
+										if(hasSubFolder)
+											ItemIDListManager.FreePIDL(rgelt_[0]);
 									}
 									finally
 									{

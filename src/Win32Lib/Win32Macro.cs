@@ -175,10 +175,11 @@ namespace Torridex.Win32Lib
             if ((val & 0x80000000) != 0)
             {
                 // Two's complement by hand: subtracting one and inverting gives the magnitude, so
-                // 0xFFFFFFFF becomes 1 and the method returns -1. This avoids the
-                // OverflowException Convert.ToInt32 throws on values above int.MaxValue.
+                // 0xFFFFFFFF becomes 1 and the method returns -1. The magnitude is negated as an
+                // int, so 0x80000000 gives int.MinValue instead of Convert.ToInt32's
+                // OverflowException.
                 val = ((uint)~(val - 1));
-                return -(Convert.ToInt32(val));
+                return unchecked(-(int)val);
             }
 
             return Convert.ToInt32(val);
