@@ -67,7 +67,9 @@ namespace Torridex.Win32Lib
 
 		public enum SHGDN : uint
 		{
-			SHGDN_NORMAL = 0x0000
+			SHGDN_NORMAL = 0x0000,
+			SHGDN_INFOLDER = 0x0001,
+			SHGDN_FORPARSING = 0x8000
 		}
 
 		/// <summary>

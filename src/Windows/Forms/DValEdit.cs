@@ -295,13 +295,16 @@ using System.Runtime.InteropServices;
 				return fValue;
 			}
 			set {
-				// The same instance is ignored. Otherwise the handlers on the new value are
-				// cleared and then re-attached to this control.
+				// The same instance is ignored. Otherwise this control's handlers leave the old
+				// value and are attached to the new one, whose other handlers stay.
 				if (object.ReferenceEquals(fValue, value)) { return; }
-				fValue = value;
 
 				// 元の値を削除
-				fValue.ResetEvent_Changed();
+				fValue.YearChanged -= new DateChangedEventHandler(fValue_YearChanged);
+				fValue.MonthChanged -= new DateChangedEventHandler(fValue_MonthChanged);
+				fValue.DayChanged -= new DateChangedEventHandler(fValue_DayChanged);
+				fValue.DateChanged -= new DateChangedEventHandler(fValue_DateChanged);
+				fValue = value;
 
 				// 再度イベント登録
 				fValue.YearChanged += new DateChangedEventHandler(fValue_YearChanged);
@@ -706,6 +709,11 @@ using System.Runtime.InteropServices;
 				if (this.components != null) {
 					this.components.Dispose();
 				}
+				// The value may outlive this control, so it is let go of here.
+				this.fValue.YearChanged -= new DateChangedEventHandler(fValue_YearChanged);
+				this.fValue.MonthChanged -= new DateChangedEventHandler(fValue_MonthChanged);
+				this.fValue.DayChanged -= new DateChangedEventHandler(fValue_DayChanged);
+				this.fValue.DateChanged -= new DateChangedEventHandler(fValue_DateChanged);
 			}
 			base.Dispose(disposing);
 		}
@@ -713,9 +721,8 @@ using System.Runtime.InteropServices;
 		/// デストラクタ
 		/// </summary>
 		~DValEdit() {
-			// A finalizer must not touch managed controls, yet this calls Dispose, which disposes
-			// with disposing true.
-			base.Dispose();
+			// A finalizer must not touch managed controls, so it disposes with disposing false.
+			Dispose(false);
 		}
 		/// <summary>
 		/// コンポーネントの初期化
@@ -1235,6 +1242,7 @@ using System.Runtime.InteropServices;
 				if (this.fAreaList[i] != null) {
 					// End places the caret one position past the last area rather than on its last
 					// digit.
+					this.fCurrArea = i;
 					this.fCurrCaretPos = ((TDigitsInfo)this.fAreaList[i]).EndIndex + 1;
 					this.fCurrDigits = (TDigitsInfo)this.fAreaList[i];
 					this.SetCaretPosToCurrPos();

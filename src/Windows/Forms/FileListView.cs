@@ -96,7 +96,9 @@ namespace Torridex.Windows.Forms
 							processed = true;
 							break;
 						case 0xFFFFFF98: // LVN_DELETEALLITEMS
-							this.OnDeleteAllItems(ref m);
+							// Before any root item there is no handler to run.
+							if(this.OnDeleteAllItems != null)
+								this.OnDeleteAllItems(ref m);
 							break;
 						case 0xFFFFFF9B: // LVN_ITEMCHANGED
 							Win32Structs.NMLISTVIEW nmlv = (Win32Structs.NMLISTVIEW)m.GetLParam(typeof(Win32Structs.NMLISTVIEW));

@@ -166,8 +166,8 @@ namespace Torridex.Windows.Forms
 			// 30/40/30 with Percent1st2nd set to 20 gives 40 - 20 + 30 = 50, that is 20/50/30.
 			int newVal = this._percentage[1] - newValue + this._percentage[type];
 			// A value the middle band cannot absorb is dropped silently. Setting 80 from 30/40/30
-			// gives 40 - 80 + 30 = -10, so nothing changes.
-			if (newVal < 0)
+			// gives 40 - 80 + 30 = -10, so nothing changes; neither does a negative value.
+			if (newVal < 0 || newValue < 0)
 				return;
 
 			this._percentage[1] = newVal;

@@ -434,6 +434,13 @@ namespace Torridex.Windows.Forms {
 						}
 					}
 				}
+				// FixDecimal must stay below MaxDigits, or no integer digit could remain.
+				if(i_Work >= i_MaxDigit) {
+					if (DesignMode) {
+						MessageBox.Show("小数桁指定と矛盾しています。", "エラー", MessageBoxButtons.OK, MessageBoxIcon.Error);
+					}
+					return;
+				}
 				i_FixDecimal = i_Work;
 
 				// 現在値の小数部桁数よりも少なくなる場合は，メッセージボックスにて警告する
@@ -586,9 +593,9 @@ namespace Torridex.Windows.Forms {
 				if(DesignMode) {
 					MessageBox.Show("MaxDigits と矛盾します。修正します。", "警告", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				}
-				// Cuts the characters just past the first MaxDigits and reparses the result. With
-				// MaxDigits 3, "12345.6" loses "45" and becomes 123.6.
-				sWork = decimal.Parse(sWork.Remove(i_MaxDigit,(i_MyNumDigit-i_MaxDigit)-1)).ToString();
+				// Keeps the first MaxDigits digits with the point among them, cuts the rest and
+				// reparses the result. With MaxDigits 3, "1.2345" loses "45" and becomes 1.23.
+				sWork = decimal.Parse(sWork.Remove(i_MaxDigit + 1,(i_MyNumDigit-i_MaxDigit)-1)).ToString();
 				separator = sWork.IndexOf('.') + 1;
 				i_MyNumDigit = sWork.Length;
 			}
@@ -637,8 +644,8 @@ namespace Torridex.Windows.Forms {
 			}
 			// 負数字表示色が通常色と異なるときのみ色を切り替える
 			if(c_MinusColor != c_ForeColor) {
-				// bl_Protect tells OnFontChanged that this colour change comes from here, so that
-				// it does not take the minus colour as the new normal colour.
+				// bl_Protect tells OnForeColorChanged that this colour change comes from here, so
+				// that it does not take the minus colour as the new normal colour.
 				bl_Protect = true;
 				if(vac >= 0 && !bl_MyNegFlag) {
 					this.ForeColor = c_ForeColor;
@@ -868,8 +875,8 @@ namespace Torridex.Windows.Forms {
 		/// TextBoxのForeColorを取得
 		/// </summary>
 		/// <param name="e">イベント引数</param>
-		protected override void OnFontChanged(EventArgs e) {
-			base.OnFontChanged(e);
+		protected override void OnForeColorChanged(EventArgs e) {
+			base.OnForeColorChanged(e);
 			Color fc = this.ForeColor;
 			if(!bl_Protect) {
 				// This reacts to ForeColor differing from the stored normal colour. When both
@@ -1112,7 +1119,7 @@ namespace Torridex.Windows.Forms {
 				return;
 			}
 
-			if( char.IsNumber( e.KeyChar ) ) {
+			if( e.KeyChar >= '0' && e.KeyChar <= '9' ) {
 				// 数値キーを監視
 				KeyNum(e.KeyChar);
 			}else if( e.KeyChar == '-' ) {
@@ -1442,6 +1449,10 @@ namespace Torridex.Windows.Forms {
 			Value = 0;
 		}
 		private void WmCut(ref Message m) {
+			// With nothing selected nothing is cut, and the value stays.
+			if(this.SelectionLength == 0) {
+				return;
+			}
 			base.WndProc(ref m);
 			Value = 0;
 		}

@@ -330,9 +330,9 @@ namespace Torridex.Windows.Forms
 			set {
 				if (value != viewMode) {
 					viewMode = value;
-					// The view mode only goes into FOLDERSETTINGS when a view is created, so this
-					// Refresh alone does not change the mode of an existing view.
-					Refresh();
+					// The view mode only goes into FOLDERSETTINGS when a view is created, hence a
+					// full rebuild here, as for FolderFlags.
+					CreateNewView(true);
 				}
 			}
 		}
@@ -793,6 +793,7 @@ namespace Torridex.Windows.Forms
 				// itemから調べる
 				ShellItem si = new ShellItem(ItemIDListManager.Copy(pidlFq));
 				string strName = si.DisplayName;
+				si.Dispose();
 				int count = itemList.Count;
 				for (int i = 0; i < count; i++) {
 					// Matching is by display name, so the first item with an equal name wins.
@@ -934,7 +935,9 @@ namespace Torridex.Windows.Forms
 			//////////////////////////////////////////////
 			// IShellBrowser Instance化
 			//////////////////////////////////////////////
-			shellBrowserObj = (IShellBrowser)Marshal.GetObjectForIUnknown(Marshal.GetComInterfaceForObject(this, typeof(IShellBrowser)));
+			IntPtr pShellBrowser = Marshal.GetComInterfaceForObject(this, typeof(IShellBrowser));
+			shellBrowserObj = (IShellBrowser)Marshal.GetObjectForIUnknown(pShellBrowser);
+			Marshal.Release(pShellBrowser);
 
 			//////////////////////////////////////////////
 			// subclass
@@ -1142,8 +1145,9 @@ namespace Torridex.Windows.Forms
 					return (uint)0;   // ディレクトリなら常に許可
 				}
 				else {
-					// ファイル名の取得
-					string name = ItemIDListManager.GetName(pCurrentFolder, pidl, (uint)0);
+					// ファイル名の取得: the parsing name keeps the extension even where the
+					// shell hides known extensions from display names.
+					string name = ItemIDListManager.GetName(pCurrentFolder, pidl, (uint)(Win32Flags.SHGDN.SHGDN_INFOLDER | Win32Flags.SHGDN.SHGDN_FORPARSING));
 					// 空の項目
 					if (name == "")
 						return (uint)1;
@@ -1349,6 +1353,7 @@ namespace Torridex.Windows.Forms
 					// Only a zero HRESULT means a data object came back.
 					if (hres == 0) {
 						IDataObject dataObj = (IDataObject)Marshal.GetObjectForIUnknown(ptrDataObj);
+						Marshal.Release(ptrDataObj);
 						cidaIDLs = new CIDAShellItems(dataObj);
 					}
 				}
@@ -1362,6 +1367,8 @@ namespace Torridex.Windows.Forms
 					iFV.Items(svgioVal, ref ShellGUIDs.IID_IDataObject, ref ppv);
 					if (ppv != IntPtr.Zero) {
 						IDataObject shDataObj = (IDataObject)Marshal.GetObjectForIUnknown(ppv);
+						// The wrapper holds its own reference to the data object.
+						Marshal.Release(ppv);
 						cidaIDLs = new CIDAShellItems(shDataObj);
 					}
 				}

@@ -172,8 +172,8 @@ namespace Torridex.Windows.Forms
             // 領域2の幅
             int second = _percentStops[1] - newPercent + _percentStops[index];
 
-            // チェック
-            if (second < 0)
+            // チェック: a negative band is refused as well
+            if (second < 0 || newPercent < 0)
             {
                 // index が引数にセットされた領域の wigth がはみ出たので、
                 // セットをキャンセルする
@@ -970,12 +970,12 @@ namespace Torridex.Windows.Forms
         private bool CheckExistJpDate(int fIntWarekiYear, int fIntWarekiMonth, int fIntWarekiDay, string fStrGengoName)
         {
             System.DateTime realDate;
-            // The text is parsed with DateTime.TryParse under the current thread culture, not
-            // _culture. The result therefore depends on the thread culture recognising era names.
+            // The text is parsed under _culture, whose Japanese calendar knows the era names,
+            // whatever the thread culture is.
             string sourceString = fStrGengoName + fIntWarekiYear.ToString() + "年" +
                                   fIntWarekiMonth.ToString() + "月" + fIntWarekiDay.ToString() + "日";
 
-            return System.DateTime.TryParse(sourceString, out realDate);
+            return System.DateTime.TryParse(sourceString, this._culture, DateTimeStyles.None, out realDate);
         }
 
         /// <summary>
@@ -992,13 +992,18 @@ namespace Torridex.Windows.Forms
             // day. Unlisted names throw ArgumentOutOfRangeException.
             switch (fEra)
             {
-                case "平成":
-                    // For 平成 the bound is the calendar's own limit: the era year and month of
+                case "令和":
+                    // For 令和 the bound is the calendar's own limit: the era year and month of
                     // DateTime.MaxValue in _Jp, and the day count of that month.
                     fYear = this._Jp.GetYear(System.DateTime.MaxValue);
                     fMonth = this._Jp.GetMonth(System.DateTime.MaxValue);
                     fDay = this._Jp.GetDaysInMonth(fYear, fMonth);
                     return System.DateTime.MaxValue;
+                case "平成":
+                    fYear = 31;
+                    fMonth = 4;
+                    fDay = 30;
+                    return new System.DateTime(2019, 4, 30);
                 case "昭和":
                     fYear = 64;
                     fMonth = 1;
@@ -1026,6 +1031,11 @@ namespace Torridex.Windows.Forms
         {
             switch (fEra) 
             {
+                case "令和":
+                    fYear = 1;
+                    fMonth = 5;
+                    fDay = 1;
+                    return new System.DateTime(2019, 5, 1);
                 case "平成":
                     fYear = 1;
                     fMonth = 1;
@@ -1072,8 +1082,8 @@ namespace Torridex.Windows.Forms
             int dy;							// 結果
             if (_Gengouty != null && _Gengouty != string.Empty)
             {
-                // In the era's last or first month, the bound is that era's boundary day rather
-                // than the month length.
+                // In the era's last month, the bound is that era's last day rather than the month
+                // length; its first month runs to the month's end.
                 if (_Int_year == this._last_last_year &&
                     _Int_mon == this._last_last_mon)
                 {
@@ -1081,7 +1091,7 @@ namespace Torridex.Windows.Forms
                 }
                 else if (_Int_year == this._first_first_year && _Int_mon == this._first_first_mon)
                 {
-                    dy = this._first_first_mday;
+                    dy = this._Jp.GetDaysInMonth(_Int_year, _Int_mon, _era);
                 }
                 else
                 {
@@ -1198,9 +1208,9 @@ namespace Torridex.Windows.Forms
                 }
                 else
                 {
-                    // This check reads the current year, so the year has to be set before the
-                    // month for it to apply.
-                    if (this._Int_year == this._last_last_year && value > this._last_last_mon)
+                    // Months outside 0..12 are refused as in Gregorian mode. The era bound reads
+                    // the current year, so the year has to be set before the month for it to apply.
+                    if ((value < 0) || (value > 12) || (this._Int_year == this._last_last_year && value > this._last_last_mon))
                     {
                         // 年・月 の指定があり
                         // 年が最大値年と同じで、
@@ -1243,6 +1253,7 @@ namespace Torridex.Windows.Forms
             if (blnChanged)
             {
                 int lastDayOfTheMonth;
+                int firstDayOfTheMonth = 0;
                 if (this._Int_year != 0 && this._Int_mon != 0)
                 {
                     // 通常はこれを使う
@@ -1262,7 +1273,9 @@ namespace Torridex.Windows.Forms
                         }
                         else if ((this._Int_year == this._first_first_year) && (this._Int_mon == this._first_first_mon))
                         {
-                            lastDayOfTheMonth = this._first_first_mday;
+                            // The era's first month runs from its first day to the month's end.
+                            firstDayOfTheMonth = this._first_first_mday;
+                            lastDayOfTheMonth = this._Jp.GetDaysInMonth(this._Int_year, this._Int_mon, this._era);
                         }
                         else
                         {
@@ -1283,7 +1296,7 @@ namespace Torridex.Windows.Forms
                 }
 
                 // 範囲外の場合の処理
-                if (value < 0 || value > lastDayOfTheMonth)
+                if (value < 0 || (value != 0 && value < firstDayOfTheMonth) || value > lastDayOfTheMonth)
                 {
                     this._Int_mday = 0;
                     this._Str_mday = "";
@@ -1466,7 +1479,7 @@ namespace Torridex.Windows.Forms
                 // 和暦の年、月、日から DateTime にする
                 string dateString = strGengou + this._Int_year.ToString() + "年" + this._Int_mon.ToString()
                                     + "月" + (this._Int_mday == 0 ? "1日" : this._Int_mday.ToString() + "日");
-                if (System.DateTime.TryParse(dateString, out dtBuff))
+                if (System.DateTime.TryParse(dateString, this._culture, DateTimeStyles.None, out dtBuff))
                 {
                     return dtBuff;
                 }
@@ -1784,7 +1797,8 @@ namespace Torridex.Windows.Forms
                 if (this._Gengouty != value)
                 {
                     // The era is stored before clearing the date, so the clear runs in the new
-                    // mode.
+                    // mode. A name that matches no era puts the previous one back.
+                    string previousEra = this._Gengouty;
                     this._Gengouty = value;
 
                     // The date is always cleared when the era changes, because year numbers mean
@@ -1821,6 +1835,7 @@ namespace Torridex.Windows.Forms
                         }
                     }
                     // Reached when no era of the calendar has this name.
+                    this._Gengouty = previousEra;
                     throw new ArgumentOutOfRangeException("正しくない元号です。");
                 }
             }
