@@ -112,6 +112,12 @@ namespace Torridex.Tests
 			panel.Percent1st2nd = 96;
 			Assert.Equal(5, panel.Percent1st2nd);
 			Assert.Equal(90, panel.Percent2nd3rd);
+			panel.Percent3rd4th = -10;
+			Assert.Equal(5, panel.Percent3rd4th);
+			GradButton button = new GradButton();
+			int outer = button.Percent1st2nd;
+			button.Percent1st2nd = -10;
+			Assert.Equal(outer, button.Percent1st2nd);
 		}
 
 		[Fact]
@@ -139,6 +145,13 @@ namespace Torridex.Tests
 				edit.Type("19");
 				edit.Press(Keys.End);
 				Assert.Equal("1924/05/17", edit.Text);
+				Assert.Equal("19240517", edit.Value.StrDate);
+				// Digits typed after End stay past the last part, as after typing through it.
+				edit.Press(Keys.Home);
+				edit.Press(Keys.End);
+				edit.Type("06");
+				edit.Press(Keys.Right);
+				Assert.StartsWith("1924/05/17", edit.Text);
 				Assert.Equal("19240517", edit.Value.StrDate);
 			}
 		}
@@ -173,6 +186,23 @@ namespace Torridex.Tests
 			Assert.Throws<InvalidDayDataException>(() => value.IntMonth = 2);
 			Assert.Equal("20240229", value.StrDate);
 			Assert.Equal(20240229, value.IntDate);
+			// 平成 began on 1989-01-08 and ended on 2019-04-30; 令和 follows it.
+			TDateValue era = new TDateValue();
+			era.Era = "平成";
+			era.IntYear = 1;
+			era.IntMonth = 2;
+			era.IntDay = 20;
+			era.IntMonth = 1;
+			Assert.Equal(20, era.IntDay);
+			Assert.Throws<InvalidDayDataException>(() => era.IntDay = 7);
+			era.IntDay = 8;
+			Assert.Equal(new DateTime(1989, 1, 8), era.GetDateTimeValue());
+			Assert.Throws<InvalidYearDataException>(() => era.IntYear = 32);
+			era.Era = "令和";
+			era.IntYear = 2;
+			era.IntMonth = 3;
+			era.IntDay = 4;
+			Assert.Equal(new DateTime(2020, 3, 4), era.GetDateTimeValue());
 		}
 
 		[Fact]
@@ -256,6 +286,10 @@ namespace Torridex.Tests
 				edit.Type("-12");
 				Assert.Equal(-12m, edit.Value);
 				Assert.Equal(Color.Red, edit.ForeColor);
+				edit.Value = 0;
+				edit.ForeColor = Color.Blue;
+				edit.Type("7");
+				Assert.Equal(Color.Blue, edit.ForeColor);
 			}
 		}
 
@@ -272,6 +306,10 @@ namespace Torridex.Tests
 				Assert.Equal(123.67m, edit.Value);
 				edit.Value = 1000000m;
 				Assert.Equal(999.99m, edit.Value);
+				edit.FixDecimal = 5;
+				Assert.Equal(2, edit.FixDecimal);
+				edit.Value = 12.5m;
+				Assert.Equal("12.50", edit.Text);
 			}
 		}
 

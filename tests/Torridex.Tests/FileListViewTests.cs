@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Torridex.Win32Lib;
 using Torridex.Windows.Forms;
@@ -135,6 +136,22 @@ namespace Torridex.Tests
 				Assert.Equal(new[] { "inner", "b.dat" }, list.Rows);
 				Assert.Equal(new[] { tree["sub/b.dat"] }, new[] { list.GetShellItem(1).Path });
 				Assert.Equal(2, changed);
+				// A row deleted from the virtual list leaves the rows after it one place up.
+				IntPtr deleted = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Win32Structs.NMLISTVIEW)));
+				Marshal.StructureToPtr(new Win32Structs.NMLISTVIEW { iItem = 0 }, deleted, false);
+				Message message = Message.Create(list.Handle, 0x204E, IntPtr.Zero, deleted);
+				list.RootShellItem.LVNDeleteItem(ref message);
+				Marshal.FreeHGlobal(deleted);
+				Assert.Equal("b.dat", list.RootShellItem.GetVirtualListViewShellItem(0).DisplayName);
+				// A list without a root takes the delete-all notification too.
+				FileListView bare = new FileListView();
+				form.Controls.Add(bare);
+				Exception thrown = null;
+				System.Threading.ThreadExceptionEventHandler handler = delegate(object sender, System.Threading.ThreadExceptionEventArgs e) { thrown = e.Exception; };
+				Application.ThreadException += handler;
+				bare.DeleteAllItems();
+				Application.ThreadException -= handler;
+				Assert.Null(thrown);
 			}
 		}
 

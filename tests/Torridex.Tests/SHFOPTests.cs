@@ -60,6 +60,19 @@ namespace Torridex.Tests
 				Assert.True(File.Exists(tree["a.txt"]));
 				Assert.Equal(new[] { tree["a.txt"], tree["link.txt"] }, SHFOP.AimedFiles.Cast<string>().Select(f => f.Replace('\\', '/')).OrderBy(f => f));
 				Assert.False(SHFOP.Abort);
+				// A wildcard without a folder is expanded in the current directory.
+				string current = Directory.GetCurrentDirectory();
+				Directory.SetCurrentDirectory(tree["sub"]);
+				try
+				{
+					Prepare(Win32Flags.TwFuncOption.wCOPY, tree["dest"], Win32Flags.TfFlagsOption.NOCONFIRMATION, "*.dat");
+					Assert.True(SHFOP.Execute());
+					Assert.Equal("123456789", File.ReadAllText(tree["dest/b.dat"]));
+				}
+				finally
+				{
+					Directory.SetCurrentDirectory(current);
+				}
 			}
 		}
 
@@ -75,9 +88,12 @@ namespace Torridex.Tests
 				Prepare(Win32Flags.TwFuncOption.wRENAME, tree["z.txt"], 0, tree["a.txt"]);
 				Assert.True(SHFOP.Execute());
 				Assert.Equal("hello", File.ReadAllText(tree["z.txt"]));
-				Prepare(Win32Flags.TwFuncOption.wDELETE, "", Win32Flags.TfFlagsOption.NOCONFIRMATION, tree["z.txt"]);
+				Prepare(Win32Flags.TwFuncOption.wRENAME, tree["*.dat"], 0, tree["z.txt"]);
 				Assert.True(SHFOP.Execute());
-				Assert.False(File.Exists(tree["z.txt"]));
+				Assert.Equal("hello", File.ReadAllText(tree["z.dat"]));
+				Prepare(Win32Flags.TwFuncOption.wDELETE, "", Win32Flags.TfFlagsOption.NOCONFIRMATION, tree["z.dat"]);
+				Assert.True(SHFOP.Execute());
+				Assert.False(File.Exists(tree["z.dat"]));
 				Prepare(Win32Flags.TwFuncOption.wDELETE, "", Win32Flags.TfFlagsOption.NOCONFIRMATION | Win32Flags.TfFlagsOption.ALLOWUNDO, tree["new"]);
 				Assert.True(SHFOP.Execute());
 				Assert.False(Directory.Exists(tree["new"]));
@@ -211,6 +227,10 @@ namespace Torridex.Tests
 				{
 					sheet.Dispose();
 				}
+				// A current folder that cannot be bound falls back to the desktop, where full
+				// paths still resolve.
+				SHFOP.ShowPropertySheet(tree["a.txt"], new ArrayList { tree["sub/b.dat"] }, false);
+				Application.OpenForms.Cast<Form>().Single(f => f.Text.Contains("b.dat")).Dispose();
 			}
 		}
 

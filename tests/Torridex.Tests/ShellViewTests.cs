@@ -111,6 +111,8 @@ namespace Torridex.Tests
 				Assert.Equal(View.Details, HostedList(view).View);
 				view.Size = new System.Drawing.Size(321, 123);
 				Assert.Equal(new System.Drawing.Size(321, 123), Control.FromHandle(view.ShellViewWnd).Size);
+				view.ViewMode = Win32Flags.FOLDERVIEWMODE.FVM_LIST;
+				Assert.Equal(View.List, HostedList(view).View);
 			}
 		}
 
