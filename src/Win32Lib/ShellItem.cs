@@ -448,9 +448,9 @@ namespace Torridex.Win32Lib
 					{
 						ShellItemInfo si = (ShellItemInfo) svItemArrayList[i];
 						// pidlChild を解放する
-						ItemIDListManager.FreePIDL(si.AbsolutePidl);
-						// pidlFq を解放する
 						ItemIDListManager.FreePIDL(si.RelativePidl);
+						// pidlFq を解放する
+						ItemIDListManager.FreePIDL(si.AbsolutePidl);
 					}
 					svItemArrayList.RemoveAt(i);
 				}
@@ -466,9 +466,9 @@ namespace Torridex.Win32Lib
 		}
 
 		/// <summary>
-		/// Each entry takes ownership of the enumerator's pidl as AbsolutePidl. The pidl is freed
-		/// here only when building the entry fails. ImageIndex records the entry's position at the
-		/// time it was added.
+		/// Each entry takes ownership of the enumerator's pidl as RelativePidl. The pidl is freed
+		/// here only when building the entry fails. Index records the entry's position at the time
+		/// it was added.
 		/// </summary>
 		private void __GetSubSubItemArrayList(IEnumIDList ieidl)
 		{
@@ -481,8 +481,8 @@ namespace Torridex.Win32Lib
 				{
 					ShellItemInfo si = new ShellItemInfo();
 					si.ShellFolder = iShellFolder;
-					si.AbsolutePidl = itemIdSeg[0];
-					si.ImageIndex = svItemArrayList.Count;
+					si.RelativePidl = itemIdSeg[0];
+					si.Index = svItemArrayList.Count;
 					si.DisplayName = ItemIDListManager.GetName(iShellFolder, itemIdSeg[0], 0);
 					si.Attributes = ItemIDListManager.GetAttributes(iShellFolder, itemIdSeg);
 					svItemArrayList.Add(si);
@@ -536,23 +536,22 @@ namespace Torridex.Win32Lib
 		}
 
 		/// <summary>
-		/// For virtual rows, the Path and TypeName fields hold the formatted size text and date
-		/// text. On failure, Size becomes 0 and ModifiedTime becomes tick 1 instead of -1 and
+		/// Fills the row's size text and date text. On failure, Size becomes 0 and ModifiedTime becomes tick 1 instead of -1 and
 		/// MinValue. This stops LVNGetDispInfo from looking them up again for that row.
 		/// </summary>
 		private void __UpdateFileSizeAndLastWriteDateTime(ShellItemInfo subItem, string dateFormat, string timeFormat)
 		{
-			if(ItemIDListManager.GetFileSizeAndLastWriteDateTime(iShellFolder, subItem.AbsolutePidl, out subItem.ModifiedTime, out subItem.Size))
+			if(ItemIDListManager.GetFileSizeAndLastWriteDateTime(iShellFolder, subItem.RelativePidl, out subItem.ModifiedTime, out subItem.Size))
 			{
-				subItem.Path = SHFOP.formatKBSize(subItem.Size);
-				subItem.TypeName = subItem.ModifiedTime.ToString(dateFormat) + " " + subItem.ModifiedTime.ToString(timeFormat);
+				subItem.SizeText = SHFOP.formatKBSize(subItem.Size);
+				subItem.ModifiedTimeText = subItem.ModifiedTime.ToString(dateFormat) + " " + subItem.ModifiedTime.ToString(timeFormat);
 			}
 			else
 			{
 				subItem.Size = 0;
-				subItem.Path = "";
+				subItem.SizeText = "";
 				subItem.ModifiedTime = new DateTime(1);
-				subItem.TypeName = "";
+				subItem.ModifiedTimeText = "";
 			}
 		}
 
@@ -697,18 +696,17 @@ namespace Torridex.Win32Lib
 				ShellItemInfo subItem =(ShellItemInfo) svItemArrayList[item];
 				// The full pidl is built on first need and cached in the entry. It is freed
 				// together with the entry.
-				if(subItem.RelativePidl == IntPtr.Zero)
-					subItem.RelativePidl = ItemIDListManager.Concatenate(pidlFq, subItem.AbsolutePidl);
+				if(subItem.AbsolutePidl == IntPtr.Zero)
+					subItem.AbsolutePidl = ItemIDListManager.Concatenate(pidlFq, subItem.RelativePidl);
 				// サブ アイテムのアイコンのインデックスをいつも取得してしまう
 				if(((lvDispInfo.item.mask & Win32Flags.LVIF.LVIF_IMAGE) != 0) && (lvDispInfo.item.iSubItem == 0))
 				{
-					// The IsFolder flag on the entry is reused to record that the type name in
-					// Tooltip has already been fetched. Column 2 and CompareType rely on this
-					// flag.
-					subItem.OverlayIndex = ItemIDListManager.GetIconIndex(subItem.RelativePidl, out subItem.Tooltip);
-					lvDispInfo.item.iImage = subItem.OverlayIndex;
+					// The type name comes with the icon index. HasTypeName records that, for
+					// column 2 and CompareType.
+					subItem.IconIndex = ItemIDListManager.GetIconIndex(subItem.AbsolutePidl, out subItem.TypeName);
+					lvDispInfo.item.iImage = subItem.IconIndex;
 					// タイプ名取得済の設定
-					subItem.IsFolder = true;
+					subItem.HasTypeName = true;
 					// これはなにか無意味な気がする
 					lvDispInfo.item.state = 0;
 					// これはなにか無意味な気がする
@@ -734,22 +732,22 @@ namespace Torridex.Win32Lib
 								// サイズを得る
 								if(subItem.Size == -1)
 									__UpdateFileSizeAndLastWriteDateTime(subItem, dateFormat, timeFormat);
-								val = subItem.Path;
+								val = subItem.SizeText;
 							}
 						}
 						break;
 					case 2:
-						if(! subItem.IsFolder)
+						if(! subItem.HasTypeName)
 						{
-							subItem.OverlayIndex = ItemIDListManager.GetIconIndex(subItem.RelativePidl, out subItem.Tooltip);
-							subItem.IsFolder = true;
+							subItem.IconIndex = ItemIDListManager.GetIconIndex(subItem.AbsolutePidl, out subItem.TypeName);
+							subItem.HasTypeName = true;
 						}
-						val = subItem.Tooltip;
+						val = subItem.TypeName;
 						break;
 					case 3:
 						if((subItem.ModifiedTime == DateTime.MinValue) && ((subItem.Attributes & (uint)Win32Flags.SFGAO.SFGAO_FILESYSTEM) != 0))
 							__UpdateFileSizeAndLastWriteDateTime(subItem, dateFormat, timeFormat);
-						val = subItem.TypeName;
+						val = subItem.ModifiedTimeText;
 						break;
 				}
 				if(val != "")
@@ -791,8 +789,8 @@ namespace Torridex.Win32Lib
 			if((svItemArrayList == null) || (svItemArrayList.Count <= item) || (svItemArrayList[item] == null))
 				return;
 			ShellItemInfo subItem =(ShellItemInfo) svItemArrayList[item];
-			ItemIDListManager.FreePIDL(subItem.RelativePidl);
 			ItemIDListManager.FreePIDL(subItem.AbsolutePidl);
+			ItemIDListManager.FreePIDL(subItem.RelativePidl);
 			svItemArrayList[item] = null;
 			svItemArrayList.RemoveAt(item);
 		}
@@ -813,9 +811,9 @@ namespace Torridex.Win32Lib
 			if((itemIndex < 0) || (itemIndex >= svItemArrayList.Count))
 				return null;
 			ShellItemInfo si =(ShellItemInfo) svItemArrayList[itemIndex];
-			if(si.RelativePidl == IntPtr.Zero)
-				si.RelativePidl = ItemIDListManager.Concatenate(pidlFq, si.AbsolutePidl);
-			IntPtr pidlCopy = ItemIDListManager.Copy(si.RelativePidl);
+			if(si.AbsolutePidl == IntPtr.Zero)
+				si.AbsolutePidl = ItemIDListManager.Concatenate(pidlFq, si.RelativePidl);
+			IntPtr pidlCopy = ItemIDListManager.Copy(si.AbsolutePidl);
 			ShellItem si_Parent = new ShellItem(pidlCopy);
 			return si_Parent;
 		}
@@ -1348,14 +1346,14 @@ namespace Torridex.Win32Lib
 				int result = 0;
 				if(type == ShellItemSortType.NAME)
 				{
-					result = order * ItemIDListManager.ComparePIDLs(si_x.ShellFolder, si_x.AbsolutePidl, si_y.AbsolutePidl);
+					result = order * ItemIDListManager.ComparePIDLs(si_x.ShellFolder, si_x.RelativePidl, si_y.RelativePidl);
 				}
 				else
 				{
-					if(si_x.RelativePidl == IntPtr.Zero)
-						si_x.RelativePidl = ItemIDListManager.Concatenate(pidl, si_x.AbsolutePidl);
-					if(si_y.RelativePidl == IntPtr.Zero)
-						si_y.RelativePidl = ItemIDListManager.Concatenate(pidl, si_y.AbsolutePidl);
+					if(si_x.AbsolutePidl == IntPtr.Zero)
+						si_x.AbsolutePidl = ItemIDListManager.Concatenate(pidl, si_x.RelativePidl);
+					if(si_y.AbsolutePidl == IntPtr.Zero)
+						si_y.AbsolutePidl = ItemIDListManager.Concatenate(pidl, si_y.RelativePidl);
 
 					switch(type)
 					{
@@ -1375,7 +1373,7 @@ namespace Torridex.Win32Lib
 							break;
 					}
 					if(result == 0)
-						result = order * ItemIDListManager.ComparePIDLs(si_x.ShellFolder, si_x.AbsolutePidl, si_y.AbsolutePidl);
+						result = order * ItemIDListManager.ComparePIDLs(si_x.ShellFolder, si_x.RelativePidl, si_y.RelativePidl);
 				}
 				return result;
 			}
@@ -1398,17 +1396,17 @@ namespace Torridex.Win32Lib
 		{
 			public static int CompareType(ShellItemInfo shifX, ShellItemInfo shifY)
 			{
-				if(! shifX.IsFolder)
+				if(! shifX.HasTypeName)
 				{
-					shifX.OverlayIndex = ItemIDListManager.GetIconIndex(shifX.RelativePidl, out shifX.Tooltip);
-					shifX.IsFolder = true;
+					shifX.IconIndex = ItemIDListManager.GetIconIndex(shifX.AbsolutePidl, out shifX.TypeName);
+					shifX.HasTypeName = true;
 				}
-				if(! shifY.IsFolder)
+				if(! shifY.HasTypeName)
 				{
-					shifY.OverlayIndex = ItemIDListManager.GetIconIndex(shifY.RelativePidl, out shifY.Tooltip);
-					shifY.IsFolder = true;
+					shifY.IconIndex = ItemIDListManager.GetIconIndex(shifY.AbsolutePidl, out shifY.TypeName);
+					shifY.HasTypeName = true;
 				}
-				return string.Compare(shifX.Tooltip, shifY.Tooltip);
+				return string.Compare(shifX.TypeName, shifY.TypeName);
 			}
 
 			/// <summary>
@@ -1417,7 +1415,7 @@ namespace Torridex.Win32Lib
 			/// </summary>
 			public static void GetFileSizeAndLastWriteDateTime(ShellItemInfo shif, out DateTime lastWriteTime, out long fileSize)
 			{
-				if(! ItemIDListManager.GetFileSizeAndLastWriteDateTime(shif.ShellFolder, shif.AbsolutePidl, out lastWriteTime, out fileSize))
+				if(! ItemIDListManager.GetFileSizeAndLastWriteDateTime(shif.ShellFolder, shif.RelativePidl, out lastWriteTime, out fileSize))
 				{
 					lastWriteTime = DateTime.MinValue;
 					fileSize = 0;
@@ -1493,8 +1491,8 @@ namespace Torridex.Win32Lib
 			{
 				try
 				{
-					string pathX = System.IO.Path.GetDirectoryName(ItemIDListManager.GetPath(shifX.RelativePidl));
-					string pathY = System.IO.Path.GetDirectoryName(ItemIDListManager.GetPath(shifY.RelativePidl));
+					string pathX = System.IO.Path.GetDirectoryName(ItemIDListManager.GetPath(shifX.AbsolutePidl));
+					string pathY = System.IO.Path.GetDirectoryName(ItemIDListManager.GetPath(shifY.AbsolutePidl));
 					return string.Compare(pathX, pathY);
 				}
 				catch
@@ -1532,9 +1530,9 @@ namespace Torridex.Win32Lib
 			/// </summary>
 			private bool __isMyComputerFolder(ShellItemInfo shif)
 			{
-				if(! shif.IsFolder)
-					shif.Tooltip = ItemIDListManager.GetTypeName(shif.RelativePidl);
-				return typeName == shif.Tooltip;
+				if(! shif.HasTypeName)
+					shif.TypeName = ItemIDListManager.GetTypeName(shif.AbsolutePidl);
+				return typeName == shif.TypeName;
 			}
 
 			// Values > 0, 順序関係で x が y の後に呼び出されます。 
@@ -1551,15 +1549,15 @@ namespace Torridex.Win32Lib
 				{
 					case ShellItemSortType.NAME:
 					case ShellItemSortType.TYPE:
-						result = order * ItemIDListManager.ComparePIDLs(shifX.ShellFolder, shifX.AbsolutePidl, shifY.AbsolutePidl);
+						result = order * ItemIDListManager.ComparePIDLs(shifX.ShellFolder, shifX.RelativePidl, shifY.RelativePidl);
 						break;
 
 					default:
 						// pidl を pidlFq に変換
-						if(shifX.RelativePidl == IntPtr.Zero)
-							shifX.RelativePidl = ItemIDListManager.Concatenate(pidl, shifX.AbsolutePidl);
-						if(shifY.RelativePidl == IntPtr.Zero)
-							shifY.RelativePidl = ItemIDListManager.Concatenate(pidl, shifY.AbsolutePidl);
+						if(shifX.AbsolutePidl == IntPtr.Zero)
+							shifX.AbsolutePidl = ItemIDListManager.Concatenate(pidl, shifX.RelativePidl);
+						if(shifY.AbsolutePidl == IntPtr.Zero)
+							shifY.AbsolutePidl = ItemIDListManager.Concatenate(pidl, shifY.RelativePidl);
 
 						// folder attribute の aggreement
 						if(__isDrive(shifX))
@@ -1568,7 +1566,7 @@ namespace Torridex.Win32Lib
 							{
 								result = order * ShellItem.ShellItemInfoComparerHelper.CompareType(shifX, shifY);
 								if(result == 0)
-									result = order * ItemIDListManager.ComparePIDLs(shifX.ShellFolder, shifX.AbsolutePidl, shifY.AbsolutePidl);
+									result = order * ItemIDListManager.ComparePIDLs(shifX.ShellFolder, shifX.RelativePidl, shifY.RelativePidl);
 							}
 							else if(__isMyComputerFolder(shifX))
 							{
@@ -1612,7 +1610,7 @@ namespace Torridex.Win32Lib
 									break;
 							}
 							if(result == 0)
-								result = order * ItemIDListManager.ComparePIDLs(shifX.ShellFolder, shifX.AbsolutePidl, shifY.AbsolutePidl);
+								result = order * ItemIDListManager.ComparePIDLs(shifX.ShellFolder, shifX.RelativePidl, shifY.RelativePidl);
 						}
 						break;
 				}
@@ -1670,7 +1668,7 @@ namespace Torridex.Win32Lib
 			{
 				ShellFolderEntry si_x =(ShellFolderEntry) x;
 				ShellFolderEntry si_y =(ShellFolderEntry) y;
-				return ItemIDListManager.ComparePIDLs(si_x.ShellFolder, si_x.FullPidl, si_y.FullPidl);
+				return ItemIDListManager.ComparePIDLs(si_x.ShellFolder, si_x.Pidl, si_y.Pidl);
 			}
 		}
 		#endregion
@@ -1792,8 +1790,8 @@ namespace Torridex.Win32Lib
 					{
 						subFolder = new ShellFolderEntry();
 						subFolder.ShellFolder = shellItem_Parent.ISHF;
-						subFolder.FullPidl = rgelt[0];
-						subFolder.Pidl = pidlFq;
+						subFolder.Pidl = rgelt[0];
+						subFolder.FullPidl = pidlFq;
 						absoluteItemIdSegList_Dirs.Add(subFolder);
 					}
 					catch
@@ -1819,7 +1817,7 @@ namespace Torridex.Win32Lib
 					subFolder = (ShellFolderEntry) absoluteItemIdSegList_Dirs[i];
 					try
 					{
-						ShellItem shellItem = new ShellItem(subFolder.Pidl);
+						ShellItem shellItem = new ShellItem(subFolder.FullPidl);
 						TreeNode fileItem = new TreeNode();
 						fileItem.Text = shellItem.DisplayName;
 						fileItem.ImageIndex = shellItem.SystemIconIndex;
@@ -1862,7 +1860,7 @@ namespace Torridex.Win32Lib
 					}
 					finally
 					{
-						ItemIDListManager.FreePIDL(subFolder.FullPidl);
+						ItemIDListManager.FreePIDL(subFolder.Pidl);
 					}
 				}
 

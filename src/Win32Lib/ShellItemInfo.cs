@@ -7,8 +7,8 @@ namespace Torridex.Win32Lib
     {
         /// <summary>属性値</summary>
         public uint Attributes;
-        /// <summary>アイコンインデックス</summary>
-        public int ImageIndex = -1;
+        /// <summary>追加した時の位置</summary>
+        public int Index = -1;
         /// <summary>表示文字列</summary>
         public string DisplayName = "";
         /// <summary>親フォルダ</summary>
@@ -17,20 +17,20 @@ namespace Torridex.Win32Lib
         public IntPtr RelativePidl = IntPtr.Zero;
         /// <summary>フルパスのPIDL</summary>
         public IntPtr AbsolutePidl = IntPtr.Zero;
-        /// <summary>フォルダかどうか</summary>
-        public bool IsFolder = false;
+        /// <summary>種類を取得済みかどうか</summary>
+        public bool HasTypeName = false;
         /// <summary>サイズ</summary>
         public long Size = -1;
-        /// <summary>パス</summary>
-        public string Path = "";
+        /// <summary>サイズの表示文字列</summary>
+        public string SizeText = "";
         /// <summary>更新日時</summary>
         public DateTime ModifiedTime = DateTime.MinValue;
+        /// <summary>更新日時の表示文字列</summary>
+        public string ModifiedTimeText = "";
         /// <summary>種類</summary>
         public string TypeName = "";
-        /// <summary>ツールチップ</summary>
-        public string Tooltip = "";
-        /// <summary>オーバーレイインデックス</summary>
-        public int OverlayIndex = -1;
+        /// <summary>アイコンインデックス</summary>
+        public int IconIndex = -1;
     }
 
     /// <summary>
