@@ -10,13 +10,13 @@ namespace Torridex.Win32Lib
 	/// <summary>
 	/// Wraps one shell namespace item and resolves its pidls, folder interfaces, attributes, icons
 	/// and file data lazily, on first use. The instance owns pidlFq and pidlLast and frees them in
-	/// disposePidlCache. The constructor used is recorded in enumType, which decides how the pidls
+	/// disposePidlCache. The constructor used is recorded in constructorPattern, which decides how the pidls
 	/// are later resolved.
 	/// </summary>
 	public class ShellItem: IDisposable
 	{
 		#region フィールド
-		private const uint SHCOLSTATE = 1745060215u;
+		private const uint DISP_ATTRIBUTES_MASK = (uint)Win32Flags.SFGAOF.SFGAO_CAPABILITYMASK | (uint)Win32Flags.SFGAOF.SFGAO_GHOSTED | (uint)Win32Flags.SFGAOF.SFGAO_LINK | (uint)Win32Flags.SFGAOF.SFGAO_SHARE | (uint)Win32Flags.SFGAO.SFGAO_BROWSABLE | (uint)Win32Flags.SFGAOF.SFGAO_FOLDER | (uint)Win32Flags.SFGAOF.SFGAO_FILESYSTEM;
 
 		// dispose された
 		private bool disposed = false;
@@ -25,13 +25,13 @@ namespace Torridex.Win32Lib
 		/// Holds 0 to 3 for constructor patterns (1) to (4). -1 means no constructor set it, and
 		/// the resolvers then fall into their default branches.
 		/// </summary>
-		private int enumType = -1;
+		private int constructorPattern = -1;
 
 		private Win32Flags.CSIDL iDir = Win32Flags.CSIDL.CSIDL_DESKTOP;
 
-		private ArrayList shifList = null;
+		private ArrayList subItemList = null;
 
-		private ArrayList svItemArrayList = null;
+		private ArrayList virtualItemList = null;
 
 		/// <summary>
 		/// pidlFq is the full pidl from the desktop. pidlLast is the last segment, relative to
@@ -87,14 +87,14 @@ namespace Torridex.Win32Lib
 		// パターン(1)
 		public ShellItem(Win32Flags.CSIDL csidl)
 		{
-			enumType = 0;
+			constructorPattern = 0;
 			iDir = csidl;
 		}
 
 		// パターン(2)
 		public ShellItem(IntPtr pidlParentFq, IntPtr pidl)
 		{
-			enumType = 1;
+			constructorPattern = 1;
 			if(pidlParentFq == IntPtr.Zero || pidl == IntPtr.Zero)
 				throw new Exception("パラメータが不正です。");
 			pidlLast = pidl;
@@ -106,7 +106,7 @@ namespace Torridex.Win32Lib
 		// パターン(3)
 		public ShellItem(IntPtr pidlFq)
 		{
-			enumType = 2;
+			constructorPattern = 2;
 			if(pidlFq == IntPtr.Zero)
 				throw new Exception("パラメータが不正です。");
 			// Takes ownership of the pointer as it is, with no copy, so the caller must not free
@@ -117,7 +117,7 @@ namespace Torridex.Win32Lib
 		// パターン(4)
 		public ShellItem(string fullPath)
 		{
-			enumType = 3;
+			constructorPattern = 3;
 			if(fullPath == "")
 				throw new Exception("パラメータが不正です。");
 			path = fullPath;
@@ -133,7 +133,7 @@ namespace Torridex.Win32Lib
 		{
 			if(pidlFq != IntPtr.Zero)
 				return;
-			switch(enumType)
+			switch(constructorPattern)
 			{
 				// パターン(1)
 				case 0:
@@ -168,7 +168,7 @@ namespace Torridex.Win32Lib
 			{
 				IntPtr pidlLast_ = IntPtr.Zero;
 				iShellFolderParent = ItemIDListManager.GetParentIShellFolder(pidlFq, out pidlLast_);
-				switch(enumType)
+				switch(constructorPattern)
 				{
 					// パターン(1)、パターン(3)、パターン(4)
 					case 0:
@@ -204,7 +204,7 @@ namespace Torridex.Win32Lib
 					{
 						// The desktop's parent folder is the desktop itself, so it is reused
 						// rather than bound a second time.
-						if((enumType == 0) && (iDir == Win32Flags.CSIDL.CSIDL_DESKTOP))
+						if((constructorPattern == 0) && (iDir == Win32Flags.CSIDL.CSIDL_DESKTOP))
 							iShellFolder = iShellFolderParent;
 						else
 							iShellFolder = ItemIDListManager.GetIShlFldr(iShellFolderParent, pidlLast);
@@ -272,7 +272,7 @@ namespace Torridex.Win32Lib
 				lastAccessTime = DateTime.MinValue;
 				lastWriteTime = DateTime.MinValue;
 				fileSize = 0;
-				hasFindData = System.Convert.ToInt32(false);
+				hasFindData = 0;
 				if((iShellFolderParent == null) || (pidlLast == IntPtr.Zero))
 					return false;
 				Win32Structs.WIN32_FIND_DATA wfd = new Win32Structs.WIN32_FIND_DATA();
@@ -282,7 +282,7 @@ namespace Torridex.Win32Lib
 				lastAccessTime = SHFOP.FileTimeToDateTime(wfd.ftLastAccessTime);
 				SHFOP.GetFileSizeAndLastWriteDateTime(wfd, out fileSize, out lastWriteTime);
 
-				hasFindData = System.Convert.ToInt32(true);
+				hasFindData = 1;
 				return true;
 			}
 			catch
@@ -300,7 +300,7 @@ namespace Torridex.Win32Lib
 		{
 			if(IsFolder && (iShellFolder != null))
 			{
-				shifList = new ArrayList();
+				subItemList = new ArrayList();
 				IEnumIDList ieidl = ItemIDListManager.GetIEIDL(iShellFolder, (ushort)grfFlags);
 				IntPtr[] itemIdSeg = new IntPtr [1];
 				uint pceltFetchedId = 0;
@@ -314,7 +314,7 @@ namespace Torridex.Win32Lib
 						{
 							ShellItem si = new ShellItem(pidlFq);
 							fileSizeSum += si.FileSize;
-							shifList.Add(si);
+							subItemList.Add(si);
 						}
 						catch
 						{
@@ -341,7 +341,7 @@ namespace Torridex.Win32Lib
 			}
 			else
 			{
-				shifList = null;
+				subItemList = null;
 				return 0;
 			}
 		}
@@ -438,31 +438,31 @@ namespace Torridex.Win32Lib
 		/// Frees both pidls of every entry and then drops the list. It walks backwards so that
 		/// RemoveAt does not shift the entries still to be visited.
 		/// </summary>
-		private void __DisposeSubSubItemArrayList()
+		private void __DisposeVirtualItemList()
 		{
-			if(svItemArrayList != null)
+			if(virtualItemList != null)
 			{
-				for(int i = svItemArrayList.Count - 1; i >= 0; i+= - 1)
+				for(int i = virtualItemList.Count - 1; i >= 0; i--)
 				{
-					if(svItemArrayList[i] != null)
+					if(virtualItemList[i] != null)
 					{
-						ShellItemInfo si = (ShellItemInfo) svItemArrayList[i];
+						ShellItemInfo si = (ShellItemInfo) virtualItemList[i];
 						// pidlChild を解放する
 						ItemIDListManager.FreePIDL(si.RelativePidl);
 						// pidlFq を解放する
 						ItemIDListManager.FreePIDL(si.AbsolutePidl);
 					}
-					svItemArrayList.RemoveAt(i);
+					virtualItemList.RemoveAt(i);
 				}
-				svItemArrayList.Clear();
-				svItemArrayList = null;
+				virtualItemList.Clear();
+				virtualItemList = null;
 			}
 		}
 
-		private void __InstanceSubSubItemArrayList()
+		private void __NewVirtualItemList()
 		{
-			__DisposeSubSubItemArrayList();
-			svItemArrayList = new ArrayList();
+			__DisposeVirtualItemList();
+			virtualItemList = new ArrayList();
 		}
 
 		/// <summary>
@@ -470,7 +470,7 @@ namespace Torridex.Win32Lib
 		/// here only when building the entry fails. Index records the entry's position at the time
 		/// it was added.
 		/// </summary>
-		private void __GetSubSubItemArrayList(IEnumIDList ieidl)
+		private void __AddVirtualItems(IEnumIDList ieidl)
 		{
 			// IEnumIDList.Next を使って、pidl を取り出す。
 			IntPtr[] itemIdSeg = new IntPtr [1];
@@ -482,10 +482,10 @@ namespace Torridex.Win32Lib
 					ShellItemInfo si = new ShellItemInfo();
 					si.ShellFolder = iShellFolder;
 					si.RelativePidl = itemIdSeg[0];
-					si.Index = svItemArrayList.Count;
+					si.Index = virtualItemList.Count;
 					si.DisplayName = ItemIDListManager.GetName(iShellFolder, itemIdSeg[0], 0);
 					si.Attributes = ItemIDListManager.GetAttributes(iShellFolder, itemIdSeg);
-					svItemArrayList.Add(si);
+					virtualItemList.Add(si);
 				}
 				catch
 				{
@@ -498,27 +498,27 @@ namespace Torridex.Win32Lib
 			}
 		}
 
-		private void __GetSubSubItemList()
+		private void __GetVirtualItemList()
 		{
 			Win32Flags.SHCONTF grfFlags = Win32Flags.SHCONTF.SHCONTF_FOLDERS | Win32Flags.SHCONTF.SHCONTF_NONFOLDERS | Win32Flags.SHCONTF.SHCONTF_INCLUDEHIDDEN;
-			__GetSubSubItemList((ushort)grfFlags);
+			__GetVirtualItemList((ushort)grfFlags);
 		}
 
 		/// <summary>
 		/// Replaces the cached child list, freeing the previous entries first. The enumerator is
 		/// always released, and errors propagate to the caller. A non-folder leaves the list null.
 		/// </summary>
-		private void __GetSubSubItemList(ushort grfFlags)
+		private void __GetVirtualItemList(ushort grfFlags)
 		{
 			if(IsFolder && (iShellFolder != null))
 			{
-				__InstanceSubSubItemArrayList();
+				__NewVirtualItemList();
 				try
 				{
 					IEnumIDList ieidl = ItemIDListManager.GetIEIDL(iShellFolder, grfFlags);
 					try
 					{
-						__GetSubSubItemArrayList(ieidl);
+						__AddVirtualItems(ieidl);
 					}
 					finally
 					{
@@ -532,7 +532,7 @@ namespace Torridex.Win32Lib
 				}
 			}
 			else
-				svItemArrayList = null;
+				virtualItemList = null;
 		}
 
 		/// <summary>
@@ -563,10 +563,9 @@ namespace Torridex.Win32Lib
 		public ShellItem[] GetSubItems(Win32Flags.SHCONTF grfFlags, out long size)
 		{
 			size = __GetSubItemList(grfFlags);
-			if(shifList != null)
+			if(subItemList != null)
 			{
-				ShellItem[] result =(ShellItem[]) shifList.ToArray(typeof(ShellItem));
-				return result;
+				return (ShellItem[]) subItemList.ToArray(typeof(ShellItem));
 			}
 			else
 				throw new Exception("SubItems を取得できません。");
@@ -594,17 +593,17 @@ namespace Torridex.Win32Lib
 
 		/// <summary>
 		/// Virtual mode sets only the row count. The text and images for each row come later
-		/// through LVNGetDispInfo, indexed into svItemArrayList. A count of 0 is never sent.
+		/// through LVNGetDispInfo, indexed into virtualItemList. A count of 0 is never sent.
 		/// </summary>
 		public void FillVirtualListView(ListView listView, Win32Flags.SHCONTF grfFlags)
 		{
 			if(listView == null)
 				throw new Exception("listView を指定して下さい。");
-			__GetSubSubItemList((ushort)grfFlags);
-			if(svItemArrayList != null)
+			__GetVirtualItemList((ushort)grfFlags);
+			if(virtualItemList != null)
 			{
 				// SubItem アイテムファイル配列格納の項目数を得る
-				int val = svItemArrayList.Count;
+				int val = virtualItemList.Count;
 				// BeginUpdate-EndUpdate
 				if(val != 0)
 				{
@@ -626,11 +625,11 @@ namespace Torridex.Win32Lib
 		{
 			if(listView == null)
 				throw new Exception("listView を指定して下さい。");
-			__GetSubSubItemList();
-			if(svItemArrayList != null)
+			__GetVirtualItemList();
+			if(virtualItemList != null)
 			{
 				// SubItem アイテムファイル配列格納の項目数を得る
-				int val = svItemArrayList.Count;
+				int val = virtualItemList.Count;
 				// BeginUpdate-EndUpdate
 				if(val != 0)
 				{
@@ -655,7 +654,7 @@ namespace Torridex.Win32Lib
 		/// </summary>
 		public void SortVirtualListViewItem(ListView listView, ShellItemSortType sortType, SortOrder sortOrder)
 		{
-			if(svItemArrayList == null || svItemArrayList.Count < 2)
+			if(virtualItemList == null || virtualItemList.Count < 2)
 				return;
 			listView.BeginUpdate();
 			try
@@ -673,7 +672,7 @@ namespace Torridex.Win32Lib
 				{
 					ShellFunctions.ReleaseComObject(iDesktopSH);
 				}
-				svItemArrayList.Sort(icp);
+				virtualItemList.Sort(icp);
 				listView.Invalidate();
 			}
 			finally
@@ -684,7 +683,7 @@ namespace Torridex.Win32Lib
 
 		/// <summary>
 		/// Handles a virtual list view request for display data. It fills image, state and text for
-		/// row iItem from svItemArrayList. Errors are swallowed, and the struct is always written
+		/// row iItem from virtualItemList. Errors are swallowed, and the struct is always written
 		/// back to LParam.
 		/// </summary>
 		public void LVNGetDispInfo(ref Message msg, string dateFormat, string timeFormat)
@@ -693,7 +692,7 @@ namespace Torridex.Win32Lib
 			try
 			{
 				int item = lvDispInfo.item.iItem;
-				ShellItemInfo subItem =(ShellItemInfo) svItemArrayList[item];
+				ShellItemInfo subItem =(ShellItemInfo) virtualItemList[item];
 				// The full pidl is built on first need and cached in the entry. It is freed
 				// together with the entry.
 				if(subItem.AbsolutePidl == IntPtr.Zero)
@@ -726,8 +725,8 @@ namespace Torridex.Win32Lib
 						if((subItem.Attributes & (uint)Win32Flags.SFGAO.SFGAO_FILESYSTEM) != 0)
 						{
 							// The size is shown only for file-system items that are not folders,
-							// or when that extra attribute bit is set.
-							if(((subItem.Attributes & (uint)Win32Flags.SFGAO.SFGAO_FOLDER) == 0) || ((subItem.Attributes & 0x00400000u) != 0))
+							// or that are streams.
+							if(((subItem.Attributes & (uint)Win32Flags.SFGAO.SFGAO_FOLDER) == 0) || ((subItem.Attributes & (uint)Win32Flags.SFGAOF.SFGAO_STREAM) != 0))
 							{
 								// サイズを得る
 								if(subItem.Size == -1)
@@ -786,18 +785,18 @@ namespace Torridex.Win32Lib
 		{
 			Win32Structs.NMLISTVIEW nmListView =(Win32Structs.NMLISTVIEW) msg.GetLParam(typeof(Win32Structs.NMLISTVIEW));
 			int item = nmListView.iItem;
-			if((svItemArrayList == null) || (svItemArrayList.Count <= item) || (svItemArrayList[item] == null))
+			if((virtualItemList == null) || (virtualItemList.Count <= item) || (virtualItemList[item] == null))
 				return;
-			ShellItemInfo subItem =(ShellItemInfo) svItemArrayList[item];
+			ShellItemInfo subItem =(ShellItemInfo) virtualItemList[item];
 			ItemIDListManager.FreePIDL(subItem.AbsolutePidl);
 			ItemIDListManager.FreePIDL(subItem.RelativePidl);
-			svItemArrayList[item] = null;
-			svItemArrayList.RemoveAt(item);
+			virtualItemList[item] = null;
+			virtualItemList.RemoveAt(item);
 		}
 
 		public void LVNDeleteAllItems(ref Message msg)
 		{
-			__DisposeSubSubItemArrayList();
+			__DisposeVirtualItemList();
 		}
 
 		/// <summary>
@@ -806,16 +805,15 @@ namespace Torridex.Win32Lib
 		/// </summary>
 		public ShellItem GetVirtualListViewShellItem(int itemIndex)
 		{
-			if(svItemArrayList == null)
+			if(virtualItemList == null)
 				return null;
-			if((itemIndex < 0) || (itemIndex >= svItemArrayList.Count))
+			if((itemIndex < 0) || (itemIndex >= virtualItemList.Count))
 				return null;
-			ShellItemInfo si =(ShellItemInfo) svItemArrayList[itemIndex];
+			ShellItemInfo si =(ShellItemInfo) virtualItemList[itemIndex];
 			if(si.AbsolutePidl == IntPtr.Zero)
 				si.AbsolutePidl = ItemIDListManager.Concatenate(pidlFq, si.RelativePidl);
 			IntPtr pidlCopy = ItemIDListManager.Copy(si.AbsolutePidl);
-			ShellItem si_Parent = new ShellItem(pidlCopy);
-			return si_Parent;
+			return new ShellItem(pidlCopy);
 		}
 
 		/// <summary>
@@ -830,13 +828,12 @@ namespace Torridex.Win32Lib
 			{
 				// The system image list must be attached before the nodes use system icon indexes.
 				TreeView_SysSetImageList(treeView);
-				ShellItem si = this;
 				TreeNode ti = new TreeNode();
-				ti.Text = si.DisplayName;
-				ti.Tag = si;
-				ti.ImageIndex = si.SystemIconIndex;
-				ti.SelectedImageIndex = si.OpenIconIndex;
-				ti.StateImageIndex = si.OverlayIconIndex;
+				ti.Text = DisplayName;
+				ti.Tag = this;
+				ti.ImageIndex = SystemIconIndex;
+				ti.SelectedImageIndex = OpenIconIndex;
+				ti.StateImageIndex = OverlayIconIndex;
 				treeView.Nodes.Add(ti);
 				FillTreeNode(ti);
 			}
@@ -1067,7 +1064,7 @@ namespace Torridex.Win32Lib
 					updateItems();
 					if((iShellFolderParent != null) && (pidlLast != IntPtr.Zero))
 					{
-						dispAttributes = ItemIDListManager.GetAttributes(iShellFolderParent, new IntPtr [] {pidlLast}, SHCOLSTATE);
+						dispAttributes = ItemIDListManager.GetAttributes(iShellFolderParent, new IntPtr [] {pidlLast}, DISP_ATTRIBUTES_MASK);
 					}
 					else
 						dispAttributes = 0;
@@ -1099,7 +1096,7 @@ namespace Torridex.Win32Lib
 				// Triggers the lookup only while the state is still -1. After that it is 1 or 0.
 				if(hasFindData == - 1)
 					__GetFindDataInfo();
-				return hasFindData == System.Convert.ToInt32(true);
+				return hasFindData == 1;
 			}
 		}
 
@@ -1280,7 +1277,7 @@ namespace Torridex.Win32Lib
 		{
 			if(! disposed)
 			{
-				__DisposeSubSubItemArrayList();
+				__DisposeVirtualItemList();
 				if(iEnumIDList != null)
 					ShellFunctions.ReleaseComObject(iEnumIDList);
 				if(pidlLast != IntPtr.Zero)
@@ -1423,12 +1420,12 @@ namespace Torridex.Win32Lib
 			}
 
 			/// <summary>
-			/// Returns 1 for folders and browsable items, unless that extra bit is set, and 0
+			/// Returns 1 for folders and browsable items, unless they are streams, and 0
 			/// otherwise.
 			/// </summary>
 			public static int IsFolder(ShellItemInfo shif)
 			{
-				if((shif.Attributes & 0x00400000u) != 0)
+				if((shif.Attributes & (uint)Win32Flags.SFGAOF.SFGAO_STREAM) != 0)
 					return 0;
 				if(((shif.Attributes & (uint)Win32Flags.SFGAO.SFGAO_FOLDER) != 0) || ((shif.Attributes & (uint)Win32Flags.SFGAO.SFGAO_BROWSABLE) != 0))
 					return 1;
@@ -1449,14 +1446,14 @@ namespace Torridex.Win32Lib
 
 			public static int CompareTime(ShellItemInfo shifX, ShellItemInfo shifY)
 			{
-				DateTime updatedXint;
-				long fileSizeXint;
-				GetFileSizeAndLastWriteDateTime(shifX, out updatedXint, out fileSizeXint);
-				DateTime updatedYint;
-				GetFileSizeAndLastWriteDateTime(shifY, out updatedYint, out fileSizeXint);
+				DateTime lastWriteTimeX;
+				long fileSize;
+				GetFileSizeAndLastWriteDateTime(shifX, out lastWriteTimeX, out fileSize);
+				DateTime lastWriteTimeY;
+				GetFileSizeAndLastWriteDateTime(shifY, out lastWriteTimeY, out fileSize);
 
 				// 更新日時
-				return DateTime.Compare(updatedXint, updatedYint);
+				return DateTime.Compare(lastWriteTimeX, lastWriteTimeY);
 			}
 
 			/// <summary>
@@ -1465,14 +1462,14 @@ namespace Torridex.Win32Lib
 			/// </summary>
 			public static int CompareSize(ShellItemInfo shifX, ShellItemInfo shifY)
 			{
-				DateTime updatedXint;
-				long fileSizeXint;
-				GetFileSizeAndLastWriteDateTime(shifX, out updatedXint, out fileSizeXint);
-				long fileSizeYint;
-				GetFileSizeAndLastWriteDateTime(shifY, out updatedXint, out fileSizeYint);
+				DateTime lastWriteTime;
+				long fileSizeX;
+				GetFileSizeAndLastWriteDateTime(shifX, out lastWriteTime, out fileSizeX);
+				long fileSizeY;
+				GetFileSizeAndLastWriteDateTime(shifY, out lastWriteTime, out fileSizeY);
 
 				// ファイルサイズ
-				long result = fileSizeXint - fileSizeYint;
+				long result = fileSizeX - fileSizeY;
 				if(result != 0)
 				{
 					if(result <= 0)
@@ -1517,9 +1514,9 @@ namespace Torridex.Win32Lib
 
 			private string typeName = "";
 
-			private bool __isDrive(ShellItemInfo shif)
+			private bool __isFolder(ShellItemInfo shif)
 			{
-				if((shif.Attributes & 0x00400000u) != 0)
+				if((shif.Attributes & (uint)Win32Flags.SFGAOF.SFGAO_STREAM) != 0)
 					return false;
 				return ((shif.Attributes & (uint)Win32Flags.SFGAO.SFGAO_FOLDER) != 0) || ((shif.Attributes & (uint)Win32Flags.SFGAO.SFGAO_BROWSABLE) != 0);
 			}
@@ -1560,9 +1557,9 @@ namespace Torridex.Win32Lib
 							shifY.AbsolutePidl = ItemIDListManager.Concatenate(pidl, shifY.RelativePidl);
 
 						// folder attribute の aggreement
-						if(__isDrive(shifX))
+						if(__isFolder(shifX))
 						{
-							if(__isDrive(shifY))
+							if(__isFolder(shifY))
 							{
 								result = order * ShellItem.ShellItemInfoComparerHelper.CompareType(shifX, shifY);
 								if(result == 0)
@@ -1579,7 +1576,7 @@ namespace Torridex.Win32Lib
 									result = - order;
 							}
 						}
-						else if(__isDrive(shifY))
+						else if(__isFolder(shifY))
 						{
 							if(__isMyComputerFolder(shifY))
 							{
@@ -1779,7 +1776,7 @@ namespace Torridex.Win32Lib
 				pEnumIDList = ItemIDListManager.GetIEIDL(shellItem_Parent.ISHF, grfFlags);
 				IntPtr[] rgelt = new IntPtr [1];
 				uint pceltFetched = 0;
-				ArrayList absoluteItemIdSegList_Dirs = new ArrayList();
+				ArrayList subFolderList = new ArrayList();
 				IntPtr pidlFq;
 				ShellFolderEntry subFolder;
 				while(pEnumIDList.Next(1, out rgelt[0], ref pceltFetched) == Win32Flags.S_OK)
@@ -1792,7 +1789,7 @@ namespace Torridex.Win32Lib
 						subFolder.ShellFolder = shellItem_Parent.ISHF;
 						subFolder.Pidl = rgelt[0];
 						subFolder.FullPidl = pidlFq;
-						absoluteItemIdSegList_Dirs.Add(subFolder);
+						subFolderList.Add(subFolder);
 					}
 					catch
 					{
@@ -1802,19 +1799,19 @@ namespace Torridex.Win32Lib
 
 				// Throwing sends an empty folder into the catch below, which removes its expand
 				// button.
-				if(absoluteItemIdSegList_Dirs.Count == 0)
+				if(subFolderList.Count == 0)
 					throw new Exception("SubFolder を持っていません。");
 
-				absoluteItemIdSegList_Dirs.Sort(new RelativePIDLComparer());
+				subFolderList.Sort(new RelativePIDLComparer());
 
 				bool hasSubFolder;
 				bool isDesktopSubFolder_Drives = false;
 				if(shellItem_Parent.DisplayName == drivesDisplayName)
 					isDesktopSubFolder_Drives = true;
-				for(int i = 0; i < absoluteItemIdSegList_Dirs.Count; i += 1)
+				for(int i = 0; i < subFolderList.Count; i += 1)
 				{
 					// SubFolder の pidlFq からシェルアイテムを生成
-					subFolder = (ShellFolderEntry) absoluteItemIdSegList_Dirs[i];
+					subFolder = (ShellFolderEntry) subFolderList[i];
 					try
 					{
 						ShellItem shellItem = new ShellItem(subFolder.FullPidl);
@@ -1864,7 +1861,7 @@ namespace Torridex.Win32Lib
 					}
 				}
 
-				absoluteItemIdSegList_Dirs.Clear();
+				subFolderList.Clear();
 
 			}
 			catch
