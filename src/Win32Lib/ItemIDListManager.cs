@@ -1,5 +1,4 @@
 using System;
-using Drawing = System.Drawing;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Collections;
@@ -62,7 +61,6 @@ namespace Torridex.Win32Lib {
                 if (PIDL != IntPtr.Zero) {
                     // GlobalFreeで開放できるらしいが、 Marshal.FreeCoTaskMem を採用。
                     Marshal.FreeCoTaskMem(PIDL);
-                    PIDL = IntPtr.Zero;
                 }
             }
             catch (Exception e) {
@@ -112,7 +110,7 @@ namespace Torridex.Win32Lib {
 
             byte[] cb = new byte[CPIDL_TERMINATOR_SIZE];
             Marshal.Copy(pidl, cb, 0, CPIDL_TERMINATOR_SIZE);
-            return (((int)cb[1] * 256) + (int)cb[0]);
+            return ((cb[1] * 256) + cb[0]);
         }
 
         // ITEMIDLIST全体のバイトサイズを取得する
@@ -289,7 +287,7 @@ namespace Torridex.Win32Lib {
                 return IntPtr.Zero;
             }
             // The extra two zeroed bytes from CreatePIDL end the shortened list.
-            IntPtr pidlParent = CreatePIDL(cbPrev2 + 2);
+            IntPtr pidlParent = CreatePIDL(cbPrev2 + CPIDL_TERMINATOR_SIZE);
             Move(pidlFq, pidlParent, cbPrev2);
             return pidlParent;
         }
@@ -300,9 +298,7 @@ namespace Torridex.Win32Lib {
             IntPtr PIDL1, IntPtr PIDL2) {
 
             // The low word of the HRESULT carries the ordering result: negative, zero or positive.
-            int compared = ParentIShlFldr.CompareIDs(0, PIDL1, PIDL2);
-            int result = ShellApi.GetHResultCode(compared);
-            return result;
+            return ShellApi.GetHResultCode(ParentIShlFldr.CompareIDs(0, PIDL1, PIDL2));
         }
 
         // 絶対ITEMIDLIST取得
@@ -358,7 +354,7 @@ namespace Torridex.Win32Lib {
                 IntPtr pidlFq = IntPtr.Zero;
                 // エラーチェック
                 if (ShellApi.SHGetSpecialFolderLocation(
-                    IntPtr.Zero, CSIDL_Value, out pidlFq) == 0) {
+                    IntPtr.Zero, CSIDL_Value, out pidlFq) == Win32Flags.S_OK) {
                     return pidlFq;
                 }
                 // 取得できなかったら、戻り値が返ってくる
@@ -419,7 +415,7 @@ namespace Torridex.Win32Lib {
 
                 uint fetched = 0;
                 IntPtr relativeIDList;
-                while (IEidl.Next(1, out relativeIDList, ref fetched) == 0) {
+                while (IEidl.Next(1, out relativeIDList, ref fetched) == Win32Flags.S_OK) {
                     try {
                         // A failure while reading one name frees that item and moves on to the
                         // next, so a single bad item does not stop the search.
@@ -635,7 +631,7 @@ namespace Torridex.Win32Lib {
                 int pIconIndex;
                 // A zero result means an overlay exists. The shell's overlay index starts at 1, so
                 // it is shifted down to start at 0.
-                if (ishIconOverlay.GetOverlayIndex(PIDL, out pIconIndex) == 0) {
+                if (ishIconOverlay.GetOverlayIndex(PIDL, out pIconIndex) == Win32Flags.S_OK) {
                     // 1～15 だったので
                     return --pIconIndex;
                 }
@@ -810,19 +806,18 @@ namespace Torridex.Win32Lib {
                 return false;
             }
 
-            string wsName = NewName;
-            IntPtr _PIDL_Curr = PIDL;
+            IntPtr pidlOld = PIDL;
             try {
                 // No owner window is passed, so the shell has no window to parent any UI it shows.
                 IShlFldr.SetNameOf(IntPtr.Zero,
                     PIDL,
-                    wsName,
+                    NewName,
                     uFlags,
                     out PIDL);
                 return true;
             }
             catch {
-                PIDL = _PIDL_Curr;
+                PIDL = pidlOld;
                 return false;
             }
         }
@@ -844,11 +839,9 @@ namespace Torridex.Win32Lib {
                 // ユーザー用オブジェクト（インターフェイス）を属性にしたコンテナをセット
                 IShlFldr.EnumObjects(IntPtr.Zero, grfFlags, out ptr);
                 // ユーザー用オブジェクトを IEnumIDList にコンバート
-                Object IUObj = (Object)Marshal.GetTypedObjectForIUnknown(ptr, ShellFunctions.GetEnumIDListType());
+                IEnumIDList ieIDList = (IEnumIDList)Marshal.GetTypedObjectForIUnknown(ptr, ShellFunctions.GetEnumIDListType());
                 // The wrapper holds its own reference, so the one EnumObjects handed out is released.
                 Marshal.Release(ptr);
-                // 型を特定
-                IEnumIDList ieIDList = (IEnumIDList)IUObj;
                 return ieIDList;
             }
             catch (Exception e) {
@@ -875,9 +868,7 @@ namespace Torridex.Win32Lib {
 
                 // ディスプレイネームからPIDL を取得
                 ParentIShlFldr.BindToObject(PIDL, pbcReserved, ref iidIShlFld, out iuObjPtr);
-                Object IUObj = (Object)Marshal.GetTypedObjectForIUnknown(iuObjPtr, ShellFunctions.GetShellFolderType());
-                IShellFolder newIShlFldr = (IShellFolder)IUObj;
-                return newIShlFldr;
+                return (IShellFolder)Marshal.GetTypedObjectForIUnknown(iuObjPtr, ShellFunctions.GetShellFolderType());
             }
             catch (Exception e) {
                 throw e;
@@ -899,9 +890,7 @@ namespace Torridex.Win32Lib {
                 if (Win32Macro.Succeeded((uint)hr)) {
                     // コピーを取得
                     relativePIDL = Copy(ppidl);
-                    Object IUObj = (Object)Marshal.GetTypedObjectForIUnknown(iUnknown, ShellFunctions.GetShellFolderType());
-                    IShellFolder outShellFolder = (IShellFolder)IUObj;
-                    return outShellFolder;
+                    return (IShellFolder)Marshal.GetTypedObjectForIUnknown(iUnknown, ShellFunctions.GetShellFolderType());
                 }
                 else {
                     relativePIDL = IntPtr.Zero;
@@ -937,9 +926,7 @@ namespace Torridex.Win32Lib {
 
                 int hr = ShellApi.SHBindToParent(fqPIDL, ShellGUIDs.IID_IShellFolder, out iUnknown, out relativePIDL);
                 if (Win32Macro.Succeeded((uint)hr)) {
-                    Object IUObj = (Object)Marshal.GetTypedObjectForIUnknown(iUnknown, ShellFunctions.GetShellFolderType());
-                    IShellFolder outShellFolder = (IShellFolder)IUObj;
-                    return outShellFolder;
+                    return (IShellFolder)Marshal.GetTypedObjectForIUnknown(iUnknown, ShellFunctions.GetShellFolderType());
                 }
                 else {
                     relativePIDL = IntPtr.Zero;
@@ -969,7 +956,7 @@ namespace Torridex.Win32Lib {
                 // exceed PIDLs.Length.
                 IShlFldr.GetUIObjectOf(IntPtr.Zero, ItemCount,
                     ref PIDLs[0], ref riid, out rgfReserved, ref iuOut);
-                return (IUnknown)iuOut;
+                return iuOut;
             }
             catch (Exception e) {
                 throw e;
@@ -985,8 +972,7 @@ namespace Torridex.Win32Lib {
             try {
                 IntPtr ppv;
                 ishfCurr.CreateViewObject(hwndOwner, ref riid, out ppv);
-                IUnknown iuOut = (IUnknown)Marshal.GetObjectForIUnknown(ppv);
-                return iuOut;
+                return (IUnknown)Marshal.GetObjectForIUnknown(ppv);
             }
             catch (Exception e) {
                 throw e;
@@ -1003,10 +989,8 @@ namespace Torridex.Win32Lib {
                 Guid riid = ShellGUIDs.IID_IShellView;
                 IntPtr ppv;
                 ishfCurr.CreateViewObject(hwndOwner, ref riid, out ppv);
-                IShellView newIShlView =
-                    (IShellView)Marshal.GetTypedObjectForIUnknown(ppv,
+                return (IShellView)Marshal.GetTypedObjectForIUnknown(ppv,
                     ShellFunctions.GetShellViewType());
-                return newIShlView;
             }
             catch (Exception e) {
                 throw e;
@@ -1098,7 +1082,7 @@ namespace Torridex.Win32Lib {
         }
         #endregion Memory Move
 
-        #region IUnknown §2.1.2 参照カウント管理
+        #region IUnknown 参照カウント管理
         // 参照カウントのインクリメント
         public static Int32 AddRefInterface(object obj, Type t) {
             IntPtr punk = Marshal.GetComInterfaceForObject(obj, t);
@@ -1110,7 +1094,7 @@ namespace Torridex.Win32Lib {
             IntPtr punk = Marshal.GetComInterfaceForObject(obj, t);
             return Marshal.Release(punk);
         }
-        #endregion IUnknown §2.1.2 参照カウント管理
+        #endregion IUnknown 参照カウント管理
 
         #region IntPtrの0ETCの最後尾終端として扱う配列のConvert
         /// <summary>
@@ -1159,12 +1143,12 @@ namespace Torridex.Win32Lib {
         public static byte[] ConcatIDLByteArray(byte[] ba1, byte[] ba2) {
 
             // Each array must hold at least a terminator.
-            if (ba1.Length < 2 || ba2.Length < 2) {
+            if (ba1.Length < CPIDL_TERMINATOR_SIZE || ba2.Length < CPIDL_TERMINATOR_SIZE) {
                 throw new Exception("");
             }
 
             // 第1引数ITEMIDLISTの末尾の0,0を除いた分が足りない
-            byte[] ret = new byte[ba1.Length + ba2.Length - 2];
+            byte[] ret = new byte[ba1.Length + ba2.Length - CPIDL_TERMINATOR_SIZE];
             Array.Copy(ba1, ret, ba1.Length - CPIDL_TERMINATOR_SIZE);
             // 第2引数は算出したオフセットに入れる
             Array.Copy(ba2, 0, ret, ba1.Length - CPIDL_TERMINATOR_SIZE, ba2.Length);
@@ -1274,7 +1258,6 @@ namespace Torridex.Win32Lib {
                     return;
                 }
 
-                // 10/12 再構成
                 _fqPidl = GetFqPIDLofSpecialFolder((int)_csidl);
                 if (_fqPidl == IntPtr.Zero) {
                     _ishfParent = null;
