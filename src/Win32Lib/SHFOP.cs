@@ -295,7 +295,7 @@ namespace Torridex.Win32Lib
 				IntPtr pitem = ItemIDListManager.GetPIDL(desktopFolder, path);
 				try
 				{
-					IShellFolder ishfCurr = (IShellFolder)ItemIDListManager.GetIShlFldr(desktopFolder, pitem);
+					IShellFolder ishfCurr = ItemIDListManager.GetIShlFldr(desktopFolder, pitem);
 					// The desktop folder is released only after a bind that succeeded. If binding
 					// throws, the catch below returns the desktop folder, still held.
 					Marshal.ReleaseComObject(desktopFolder);
@@ -325,7 +325,7 @@ namespace Torridex.Win32Lib
 			IShellFolder desktopFolder = ShellFunctions.GetDesktopFolder();
 			try
 			{
-				return (IShellFolder)ItemIDListManager.GetIShlFldr(desktopFolder, pidl);
+				return ItemIDListManager.GetIShlFldr(desktopFolder, pidl);
 			}
 			finally
 			{
@@ -337,7 +337,7 @@ namespace Torridex.Win32Lib
 		/// </summary>
 		internal static IEnumIDList GetEnumIdList(IShellFolder ishfCurr, Win32Flags.SHCONTF flags)
 		{
-			return (IEnumIDList)ItemIDListManager.GetIEIDL(ishfCurr, (ushort)flags);
+			return ItemIDListManager.GetIEIDL(ishfCurr, (ushort)flags);
 		}
 		/// <summary>
 		/// フォルダ、ファイル、隠しファイルを列挙する IEnumIDList を取得する
@@ -382,8 +382,8 @@ namespace Torridex.Win32Lib
 		/// </summary>
 		internal static bool IsFolderItem(IShellFolder ishfCurr, IntPtr[] pidls)
 		{
-			const uint SFGAO_FOLDER = 0x20000000;
-			const uint SFGAO_STREAM = 0x00400000;
+			const uint SFGAO_FOLDER = (uint)Win32Flags.SFGAOF.SFGAO_FOLDER;
+			const uint SFGAO_STREAM = (uint)Win32Flags.SFGAOF.SFGAO_STREAM;
 			uint attr = ItemIDListManager.GetAttributes(ishfCurr, pidls, SFGAO_FOLDER | SFGAO_STREAM);
 			// Zip-like containers report both FOLDER and STREAM; only items with FOLDER and
 			// without STREAM are recursed into as directories.
@@ -500,7 +500,7 @@ namespace Torridex.Win32Lib
 			{
 				//folder 内の全アイテムを列挙
 				Win32Flags.SHCONTF flags = Win32Flags.SHCONTF.SHCONTF_FOLDERS | Win32Flags.SHCONTF.SHCONTF_NONFOLDERS | Win32Flags.SHCONTF.SHCONTF_INCLUDEHIDDEN;
-				IEnumIDList ieidl = (IEnumIDList)ItemIDListManager.GetIEIDL(ishfCurr, (ushort)flags);
+				IEnumIDList ieidl = ItemIDListManager.GetIEIDL(ishfCurr, (ushort)flags);
 				try
 				{
 					//列挙したアイテムのPIDLを取得し、
@@ -508,7 +508,7 @@ namespace Torridex.Win32Lib
 					IntPtr[] rgelt = new IntPtr[1];
 					// Items are fetched one at a time. Next returns S_OK (0) only while items
 					// remain, and celt is not inspected.
-					while (ieidl.Next(1, out rgelt[0], ref celt) == 0)
+					while (ieidl.Next(1, out rgelt[0], ref celt) == Win32Flags.S_OK)
 					{
 						try
 						{
@@ -582,7 +582,7 @@ namespace Torridex.Win32Lib
 					0x0808);
 
 				//フォルダチェック
-				if((0x20000000 & shSHInfo.dwAttributes) == 0)
+				if(((uint)Win32Flags.SFGAOF.SFGAO_FOLDER & shSHInfo.dwAttributes) == 0)
 				{
 					//ディレクトリ以外なら
 					if(GetFileList)
@@ -948,8 +948,7 @@ namespace Torridex.Win32Lib
 		{
 			try
 			{
-				IContextMenu contextMenu = ShellFunctions.GetContextMenu(ishfParent,pidls);
-				return contextMenu;
+				return ShellFunctions.GetContextMenu(ishfParent,pidls);
 			}
 			catch
 			{
@@ -965,8 +964,7 @@ namespace Torridex.Win32Lib
 		{
 			try
 			{
-				IContextMenu2 contextMenu2 = ShellFunctions.GetContextMenu2(icm);
-				return contextMenu2;
+				return ShellFunctions.GetContextMenu2(icm);
 			}
 			catch
 			{
@@ -982,8 +980,7 @@ namespace Torridex.Win32Lib
 		{
 			try
 			{
-				IContextMenu3 contextMenu3 = ShellFunctions.GetContextMenu3(icm);
-				return contextMenu3;
+				return ShellFunctions.GetContextMenu3(icm);
 			}
 			catch
 			{
@@ -1008,12 +1005,12 @@ namespace Torridex.Win32Lib
 			}
 			try
 			{
-				//コンテキストメニュー取得 (CMF_EXPLORE)
+				//コンテキストメニュー取得
 				if(Win32Macro.Failed(
 					icm.QueryContextMenu(hMenu, 0,
 					1,
 					0x7FFFFFFF,
-					4)))
+					(uint)Win32Flags.CMF.CMF_EXPLORE)))
 				{
 					//取得失敗
 					throw new Exception("コンテキストメニューの取得に失敗しました");
@@ -1277,10 +1274,7 @@ namespace Torridex.Win32Lib
 		{
 			// The two 32-bit halves form a 64-bit FILETIME: high 1, low 5 gives 4294967301 ticks
 			// of 100 ns.
-			long h2u = ((long)fileTime.dwHighDateTime) << 32;
-			long l2u = (long)fileTime.dwLowDateTime;
-			long ft = h2u + l2u;
-			return DateTime.FromFileTime(ft);
+			return DateTime.FromFileTime(((long)fileTime.dwHighDateTime << 32) + fileTime.dwLowDateTime);
 		}
 		/// <summary>
 		/// 必要な情報を FindData から取得する
@@ -1293,9 +1287,7 @@ namespace Torridex.Win32Lib
 		{
 			// Example: high 1 and low 0 is 4294967296 bytes (4 GB). The casts to long come before
 			// the shift, so no bits are lost.
-			long h2u = ((long)findData.nFileSizeHigh) << 32;
-			long l2u = (long)findData.nFileSizeLow;
-			fileSize = h2u + l2u;
+			fileSize = ((long)findData.nFileSizeHigh << 32) + findData.nFileSizeLow;
 			lastWriteDateTime = FileTimeToDateTime(findData.ftLastWriteTime);
 		}
 		/// <summary>
@@ -1305,9 +1297,7 @@ namespace Torridex.Win32Lib
 		/// <returns>ファイルサイズ</returns>
 		public static long GetFileSizeFromFindData(Win32Structs.WIN32_FIND_DATA findData)
 		{
-			long h2u = ((long)findData.nFileSizeHigh) << 32;
-			long l2u = (long)findData.nFileSizeLow;
-			return h2u + l2u;
+			return ((long)findData.nFileSizeHigh << 32) + findData.nFileSizeLow;
 		}
 		/// <summary>
 		/// shell32 のメジャーおよびマイナーバージョンを整数値で取得。
@@ -1330,7 +1320,7 @@ namespace Torridex.Win32Lib
 		/// <returns>指定ファイルが特殊フォルダなら true</returns>
 		public static bool IsSpecialFolder(ref string folderName)
 		{
-			ArrayList folderList = new ArrayList();
+			ArrayList folderList;
 			if(ItemIDListManager.SearchSpFolderDisplayName(folderName, out folderList))
 			{
 				if(folderList.Count != 0)
@@ -1366,9 +1356,7 @@ namespace Torridex.Win32Lib
 				// extension.
 				maskStr = "*.*";
 			}
-			// The caller's list is cleared even on the path that returns 0 for a missing folder?
-			// No: that return comes first, so the list is left untouched when the folder is
-			// missing.
+			// A missing folder has already returned, so its caller's list is left untouched.
 			fileList.Clear();
 			if(getObj)
 			{
