@@ -83,14 +83,14 @@ namespace Torridex
 			/// the in-place frame. The object should call OleSetMenuDescriptor to give 
 			/// the frame hints for doing the merging.
 			/// </summary>
-			/// <param name="activtionState">Flags indicating the in-place activation state of the 
+			/// <param name="activationState">Flags indicating the in-place activation state of the 
 			/// object. This parameter receives one of the member of the enumeration SVUIA_STATUS. 
 			/// </param>
 			/// <returns>This function can return the standard return values E_FAIL, E_INVALIDARG, 
 			/// E_POINTER, or S_OK.</returns>
 			[PreserveSig]
 			uint UIActivate(
-				[MarshalAs(UnmanagedType.U4)] Win32Flags.SVUIA_STATUS activtionState);
+				[MarshalAs(UnmanagedType.U4)] Win32Flags.SVUIA_STATUS activationState);
 
 			/// <summary>
 			/// Instructs the folder view object to refresh its content, possibly changing the 

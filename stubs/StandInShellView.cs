@@ -320,7 +320,7 @@ namespace Torridex.Win32Lib
 
 		public uint QueryGetData(ref Win32Structs.FORMATETC format)
 		{
-			bool ok = format.cfFormat == Win32Api.RegisterClipboardFormat("Shell IDList Array") && (format.Tymd & Win32Flags.TYMED.TYMED_HGLOBAL) != 0;
+			bool ok = format.cfFormat == Win32Api.RegisterClipboardFormat("Shell IDList Array") && (format.tymed & Win32Flags.TYMED.TYMED_HGLOBAL) != 0;
 			return ok ? 0 : DV_E_FORMATETC;
 		}
 

@@ -46,7 +46,7 @@ namespace Torridex.Win32Lib
                     ptd = IntPtr.Zero,
                     dwAspect = Win32Flags.DVASPECT.DVASPECT_CONTENT,
                     lindex = -1,
-                    Tymd = Win32Flags.TYMED.TYMED_HGLOBAL
+                    tymed = Win32Flags.TYMED.TYMED_HGLOBAL
                 };
 
             stgm = new Win32Structs.STGMEDIUM();

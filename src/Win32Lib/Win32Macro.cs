@@ -36,13 +36,13 @@ namespace Torridex.Win32Lib
         public static bool ListView_SetItem(IntPtr hLVWnd, ref Win32Structs.LVITEM pItem)
         {
             // LVM_SETITEM
-            return (Win32Api.SendMessage(hLVWnd, 0x1006u, 0, ref pItem) != (int)0);
+            return (Win32Api.SendMessage(hLVWnd, 0x1006u, 0, ref pItem) != 0);
         }
 
         public static bool ListView_GetItem(IntPtr hLVWnd, ref Win32Structs.LVITEM pItem)
         {
             // LVM_GETITEM
-            return (Win32Api.SendMessage(hLVWnd, 0x1005u, 0, ref pItem) != (int)0);
+            return (Win32Api.SendMessage(hLVWnd, 0x1005u, 0, ref pItem) != 0);
         }
 
         public static void ListView_SetItemCount(IntPtr hLVWnd, int cItems)
@@ -59,7 +59,7 @@ namespace Torridex.Win32Lib
                 state = data
             };
             // LVM_SETITEMSTATE
-            return (Win32Api.SendMessage(hLVWnd, 0x102Bu, i, ref item) != (int)0);
+            return (Win32Api.SendMessage(hLVWnd, 0x102Bu, i, ref item) != 0);
         }
 
         public static int ListView_GetItemText(IntPtr hLVWnd, int i, int iSubItem, out string text)
@@ -69,8 +69,8 @@ namespace Torridex.Win32Lib
             Win32Structs.LVITEM item = new Win32Structs.LVITEM
             {
                 iSubItem = iSubItem,
-                cchTextMax = 260,
-                pszText = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(260 * sizeof(char))
+                cchTextMax = Win32Flags.MAX_PATH,
+                pszText = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(Win32Flags.MAX_PATH * sizeof(char))
             };
 
             try
@@ -100,43 +100,43 @@ namespace Torridex.Win32Lib
         public static int ListView_GetItemCount(IntPtr hLVWnd)
         {
             // LVM_GETITEMCOUNT
-            return (int)Win32Api.SendMessage(hLVWnd, 0x1004u, 0, 0);
+            return Win32Api.SendMessage(hLVWnd, 0x1004u, 0, 0);
         }
 
         public static int ListView_GetNextItem(IntPtr hLVWnd, int iStart, uint flags)
         {
             // LVM_GETNEXTITEM
-            return (int)Win32Api.SendMessage(hLVWnd, 0x100Cu, iStart, (int)flags);
+            return Win32Api.SendMessage(hLVWnd, 0x100Cu, iStart, (int)flags);
         }
 
         public static bool ListView_SetTileInfo(IntPtr hLVWnd, ref Win32Structs.LVTILEINFO pInfo)
         {
             // LVM_SETTILEINFO
-            return (Win32Api.SendMessage(hLVWnd, 0x10A4u, 0, ref pInfo) != (int)0);
+            return (Win32Api.SendMessage(hLVWnd, 0x10A4u, 0, ref pInfo) != 0);
         }
 
         public static bool ListView_DeleteItem(IntPtr hLVWnd, int itemIndex)
         {
             // LVM_DELETEITEM
-            return ((int)Win32Api.SendMessage(hLVWnd, 0x1008u, itemIndex, 0) != 0);
+            return (Win32Api.SendMessage(hLVWnd, 0x1008u, itemIndex, 0) != 0);
         }
 
         public static bool ListView_DeleteAllItems(IntPtr hLVWnd)
         {
             // LVM_DELETEALLITEMS
-            return ((int)Win32Api.SendMessage(hLVWnd, 0x1009u, 0, 0) != 0);
+            return (Win32Api.SendMessage(hLVWnd, 0x1009u, 0, 0) != 0);
         }
 
         public static bool TreeView_SetItem(IntPtr hTVWnd, ref Win32Structs.TVITEM pitem)
         {
             // TVM_SETITEM
-            return (Win32Api.SendMessage(hTVWnd, 0x110Du, 0, ref pitem) != (int)0);
+            return (Win32Api.SendMessage(hTVWnd, 0x110Du, 0, ref pitem) != 0);
         }
 
         public static bool TreeView_SortChildrenCB(IntPtr hTVWnd, ref Win32Structs.TVSORTCB psort, int recurse)
         {
             // TVM_SORTCHILDRENCB
-            return (Win32Api.Sort(hTVWnd, 0x1115, recurse, ref psort) != (int)0);
+            return (Win32Api.Sort(hTVWnd, 0x1115, recurse, ref psort) != 0);
         }
 
         public static uint IndexToOverlayMask(int idx)
@@ -161,7 +161,7 @@ namespace Torridex.Win32Lib
         {
             // Only the low 16 bits are kept, so 0x12345 yields the pointer value 0x2345, the
             // integer resource id form.
-            return (IntPtr)(Int64)(0xffff & res);
+            return (IntPtr)(0xffff & res);
         }
 
         public static uint MAKELONG(UInt16 wLow, UInt16 wHigh)

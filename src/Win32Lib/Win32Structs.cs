@@ -174,7 +174,7 @@ namespace Torridex.Win32Lib
 			public IntPtr ptd;
 			public Win32Flags.DVASPECT dwAspect;
 			public int lindex;
-			public Win32Flags.TYMED Tymd;
+			public Win32Flags.TYMED tymed;
 		}
 
 		[StructLayout(LayoutKind.Sequential)]

@@ -164,7 +164,7 @@ namespace Torridex.Tests
 				}
 				Win32Structs.FORMATETC format = new Win32Structs.FORMATETC();
 				format.cfFormat = Win32Api.RegisterClipboardFormat("Shell IDList Array");
-				format.Tymd = Win32Flags.TYMED.TYMED_HGLOBAL;
+				format.tymed = Win32Flags.TYMED.TYMED_HGLOBAL;
 				Win32Structs.STGMEDIUM medium = new Win32Structs.STGMEDIUM();
 				Assert.Equal(0u, data.GetData(ref format, ref medium));
 				CIDAShellItems fromPointer = new CIDAShellItems(Win32Api.GlobalLock(medium.hGlobal));
