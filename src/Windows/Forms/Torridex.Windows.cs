@@ -175,7 +175,7 @@ namespace Torridex.Windows.Forms
             // チェック: a negative band is refused as well
             if (second < 0 || newPercent < 0)
             {
-                // index が引数にセットされた領域の wigth がはみ出たので、
+                // index が引数にセットされた領域の width がはみ出たので、
                 // セットをキャンセルする
                 return;
             }
@@ -189,12 +189,12 @@ namespace Torridex.Windows.Forms
             // 位置の配列も調整する
             for (int i = 1; i < 3; i++)
             {
-                int wigth = 0;
+                int width = 0;
                 for (int n = 0; n < i; n++)
                 {
-                    wigth = wigth + _percentStops[n];
+                    width = width + _percentStops[n];
                 }
-                _positions[i] = (float)(wigth) / (float)100.0;
+                _positions[i] = (float)width / 100;
             }
             this.Invalidate();
         }
@@ -262,7 +262,7 @@ namespace Torridex.Windows.Forms
 
         #endregion
 
-        #region +++   Constructors / Trons +++
+        #region +++   Constructors / Destructor +++
         /// <summary>
         /// コンストラクタ
         /// </summary>
@@ -275,13 +275,13 @@ namespace Torridex.Windows.Forms
             _colorStops[3] = Color.Black;
             // Default direction
             _mode = LinearGradientMode.Vertical;
-            // Default widths describers
+            // Default band widths
             _percentStops[0] = 5;
             // These defaults must match the DefaultValue attributes (5/90/5) and the positions set
             // below, or the designer will serialise them as changes.
             _percentStops[1] = 90;
             _percentStops[2] = 5;
-            // Default widths percentages...
+            // Default positions
             _positions[0] = 0f;
             // 0.05 and 0.95 are the running sums 5/100 and (5 + 90)/100 of the default bands.
             _positions[1] = 0.05f;
@@ -674,7 +674,7 @@ namespace Torridex.Windows.Forms
                     return;
                 }
                 _digits = value; 
-                RecalslenWitheSltStt();
+                CalcEndIndex();
             }
         }
 
@@ -789,7 +789,7 @@ namespace Torridex.Windows.Forms
         /// 開始位置と桁数から終了位置を計算し直します。
         /// (this.StartIndex は変更されません。)
         /// </summary>
-        private void RecalslenWitheSltStt()
+        private void CalcEndIndex()
         {
             // Example: start 4 with 2 digits gives end 5.
             _endIndex = _startIndex + _digits - 1;
@@ -859,7 +859,7 @@ namespace Torridex.Windows.Forms
         /// matched in the Era setter.
         /// </summary>
         private int _era = -1;							// 元号（JapaneseCalendar の era 番号）
-        private string _Gengouty = "";						// 元号名
+        private string _GengouName = "";						// 元号名
         private int _Int_year;						        // 年（ｙｙｙｙ）
         private int _Int_mon;						        // 月（Ｍｍ）
         private int _Int_mday;						        // 日（ｄｄ）
@@ -872,15 +872,15 @@ namespace Torridex.Windows.Forms
         /// The first and last year, month and day of the selected era, in era years. They are set
         /// only by the Era setter and used only when Era is not empty.
         /// </summary>
-        private int _last_last_year;						// 元号の最終年
-        private int _last_last_mon;						// 元号の最終月
-        private int _last_last_mday;
+        private int _last_year;						// 元号の最終年
+        private int _last_mon;						// 元号の最終月
+        private int _last_mday;
         /// <summary>
         /// This starts at 1, the same value the Era setter restores when the era is cleared.
         /// </summary>
-        private int _first_first_year = 1;
-        private int _first_first_mon;
-        private int _first_first_mday;
+        private int _first_year = 1;
+        private int _first_mon;
+        private int _first_mday;
         private System.Globalization.JapaneseCalendar _Jp = new System.Globalization.JapaneseCalendar();
         /// <summary>
         /// The calendar is swapped to JapaneseCalendar in the constructor, so this culture's
@@ -1079,52 +1079,52 @@ namespace Torridex.Windows.Forms
                 return;
             }
 
-            int dy;							// 結果
-            if (_Gengouty != null && _Gengouty != string.Empty)
+            int maxDay;							// 結果
+            if (_GengouName != null && _GengouName != string.Empty)
             {
                 // In the era's last month, the bound is that era's last day rather than the month
                 // length; its first month runs to the month's end.
-                if (_Int_year == this._last_last_year &&
-                    _Int_mon == this._last_last_mon)
+                if (_Int_year == this._last_year &&
+                    _Int_mon == this._last_mon)
                 {
-                    dy = this._last_last_mday;
+                    maxDay = this._last_mday;
                 }
-                else if (_Int_year == this._first_first_year && _Int_mon == this._first_first_mon)
+                else if (_Int_year == this._first_year && _Int_mon == this._first_mon)
                 {
-                    dy = this._Jp.GetDaysInMonth(_Int_year, _Int_mon, _era);
+                    maxDay = this._Jp.GetDaysInMonth(_Int_year, _Int_mon, _era);
                 }
                 else
                 {
                     // Uses the era-aware overload, so _Int_year is read as an era year of _era.
-                    dy = this._Jp.GetDaysInMonth(_Int_year, _Int_mon, _era);
+                    maxDay = this._Jp.GetDaysInMonth(_Int_year, _Int_mon, _era);
                 }
             }
             else
             {
                 // In Gregorian mode _Int_year must be 1..9999 here, or DaysInMonth throws
                 // ArgumentOutOfRangeException.
-                dy = System.DateTime.DaysInMonth(_Int_year, _Int_mon);
+                maxDay = System.DateTime.DaysInMonth(_Int_year, _Int_mon);
             }
 
             // 日が最大値を超えていたら最大日に修正する
-            int intEraChanged = 1;
+            int intDayInRange = 1;
             // Example: day 31 after the month changes to 2 in 2005 clamps to 28.
-            if (_Int_mday > dy)
+            if (_Int_mday > maxDay)
             {
-                string newStr = dy.ToString("00");
-                DateChangedEventArgs e = new DateChangedEventArgs(_Int_mday, dy, _Str_mday, newStr, TDatePart.Day);
-                _Int_mday = dy;
+                string newStr = maxDay.ToString("00");
+                DateChangedEventArgs e = new DateChangedEventArgs(_Int_mday, maxDay, _Str_mday, newStr, TDatePart.Day);
+                _Int_mday = maxDay;
                 this._Str_mday = newStr;
                 this.CalcF_Date();
 
                 // Error 勧告用にここ（内部関数）からイベント実行
                 this.OnDayChanged(e);
-                intEraChanged = 0;
+                intDayInRange = 0;
             }
 
             // The clamp is reported by an exception even though the value is already corrected.
             // Callers such as the IntYear setter then skip their own change event.
-            if (intEraChanged == 0)
+            if (intDayInRange == 0)
             {
                 throw new InvalidDayDataException("日が月の最大日を超えましたので、最大日に修正しました");
             }
@@ -1142,7 +1142,7 @@ namespace Torridex.Windows.Forms
 
             if (blnChanged)
             {
-                if (this._Gengouty == null || this._Gengouty == string.Empty)
+                if (this._GengouName == null || this._GengouName == string.Empty)
                 {
                     // 和暦の指定がない場合は西洋暦で判定
                     if ((value < 0)
@@ -1157,7 +1157,7 @@ namespace Torridex.Windows.Forms
                 else
                 {
                     // 和暦での指定がある場合
-                    if (value > _last_last_year)
+                    if (value > _last_year)
                     {
                         this._Int_year = 0;
                         this._Str_year = "";
@@ -1196,7 +1196,7 @@ namespace Torridex.Windows.Forms
 
             if (blnChanged)
             {
-                if (this._Gengouty == null || this._Gengouty == string.Empty)
+                if (this._GengouName == null || this._GengouName == string.Empty)
                 {
                     // 和暦の指定がない場合は西洋暦基準で判定
                     if ((value < 0) || (value > 12))
@@ -1210,7 +1210,7 @@ namespace Torridex.Windows.Forms
                 {
                     // Months outside 0..12 are refused as in Gregorian mode. The era bound reads
                     // the current year, so the year has to be set before the month for it to apply.
-                    if ((value < 0) || (value > 12) || (this._Int_year == this._last_last_year && value > this._last_last_mon))
+                    if ((value < 0) || (value > 12) || (this._Int_year == this._last_year && value > this._last_mon))
                     {
                         // 年・月 の指定があり
                         // 年が最大値年と同じで、
@@ -1219,7 +1219,7 @@ namespace Torridex.Windows.Forms
                         this._Str_mon = "";
                         throw new InvalidMonthDataException("範囲外の値がセットされました（月）");
                     }
-                    else if (this._Int_year == this._first_first_year && value > 0 && value < this._first_first_mon)
+                    else if (this._Int_year == this._first_year && value > 0 && value < this._first_mon)
                     {
                         this._Int_mon = 0;
                         this._Str_mon = "";
@@ -1257,7 +1257,7 @@ namespace Torridex.Windows.Forms
                 if (this._Int_year != 0 && this._Int_mon != 0)
                 {
                     // 通常はこれを使う
-                    if (this._Gengouty == null || this._Gengouty == string.Empty)
+                    if (this._GengouName == null || this._GengouName == string.Empty)
                     {
                         // 和暦の指定がない場合は西暦で判定
                         lastDayOfTheMonth = System.DateTime.DaysInMonth(this._Int_year, this._Int_mon);
@@ -1266,15 +1266,15 @@ namespace Torridex.Windows.Forms
                     {
                         // 和暦の指定がある場合
                         // 上が最大値なら最大値の日付を参照
-                        if ((this._Int_year == this._last_last_year) && (this._Int_mon == this._last_last_mon))
+                        if ((this._Int_year == this._last_year) && (this._Int_mon == this._last_mon))
                         {
-                            lastDayOfTheMonth = this._last_last_mday;
+                            lastDayOfTheMonth = this._last_mday;
                             // 上が最小値なら最小値の日付を参照
                         }
-                        else if ((this._Int_year == this._first_first_year) && (this._Int_mon == this._first_first_mon))
+                        else if ((this._Int_year == this._first_year) && (this._Int_mon == this._first_mon))
                         {
                             // The era's first month runs from its first day to the month's end.
-                            firstDayOfTheMonth = this._first_first_mday;
+                            firstDayOfTheMonth = this._first_mday;
                             lastDayOfTheMonth = this._Jp.GetDaysInMonth(this._Int_year, this._Int_mon, this._era);
                         }
                         else
@@ -1555,12 +1555,11 @@ namespace Torridex.Windows.Forms
                 string preStrValue = this._Str_year;
                 // Nothing happens when the value is unchanged. A ChkYear or CalcGoodDays exception
                 // propagates, so YearChanged is not raised then.
-                if (this.ChkYear(value) == true)
+                if (this.ChkYear(value))
                 {
                     // 日の最大値（うるう年）の多重チェック
                     this.CalcGoodDays();
-                    TDatePart u_year = TDatePart.Year;
-                    DateChangedEventArgs tdec = new DateChangedEventArgs(preValue, this._Int_year, preStrValue, this._Str_year, u_year);
+                    DateChangedEventArgs tdec = new DateChangedEventArgs(preValue, this._Int_year, preStrValue, this._Str_year, TDatePart.Year);
                     this.OnYearChanged(tdec);
                 }
             }
@@ -1597,13 +1596,12 @@ namespace Torridex.Windows.Forms
             set
             {
                 int preValue = this._Int_mon;
-                string prStrValue = this._Str_mon;
-                if (this.ChkMonth(value) == true)
+                string preStrValue = this._Str_mon;
+                if (this.ChkMonth(value))
                 {
                     // 日の最大値（うるう年）の多重チェック
                     this.CalcGoodDays();
-                    TDatePart u_month = TDatePart.Month;
-                    DateChangedEventArgs tdem = new DateChangedEventArgs(preValue, this._Int_mon, prStrValue, this._Str_mon, u_month);
+                    DateChangedEventArgs tdem = new DateChangedEventArgs(preValue, this._Int_mon, preStrValue, this._Str_mon, TDatePart.Month);
                     this.OnMonthChanged(tdem);
                 }
             }
@@ -1639,13 +1637,12 @@ namespace Torridex.Windows.Forms
             set
             {
                 int preValue = this._Int_mday;
-                string prStrValue = this._Str_mday;
-                if (this.ChkDay(value) == true)
+                string preStrValue = this._Str_mday;
+                if (this.ChkDay(value))
                 {
                     // 日の最大値（うるう年）の多重チェック
                     this.CalcGoodDays();
-                    TDatePart TP_Day = TDatePart.Day;
-                    DateChangedEventArgs tdec = new DateChangedEventArgs(preValue, this._Int_mday, prStrValue, this._Str_mday, TP_Day);
+                    DateChangedEventArgs tdec = new DateChangedEventArgs(preValue, this._Int_mday, preStrValue, this._Str_mday, TDatePart.Day);
                     this.OnDayChanged(tdec);
                 }
             }
@@ -1713,7 +1710,7 @@ namespace Torridex.Windows.Forms
             set
             {
                 int preValue = this._Int_date;
-                string prStrValue = this._Str_date;
+                string preStrValue = this._Str_date;
 
                 // A blank or whitespace value clears all three parts. A null value throws on Trim.
                 if (value.Trim() == "")
@@ -1731,9 +1728,9 @@ namespace Torridex.Windows.Forms
                 	}
                 	// 日付上の入力エラー概略２			
                     // --- 文字は 8 桁数字と区切り文字が使用できるものとしている
-                    Regex lsrSt =
+                    Regex datePattern =
                         new Regex("^[0-9]{4}\\D?(?:0[1-9]|1[0-2])\\D?(?:0[1-9]|1[0-9]|2[0-9]|3[0-1])?\\D?");
-                    if (!lsrSt.IsMatch(value))
+                    if (!datePattern.IsMatch(value))
                     {
                         throw new InvalidDateDataException("不正な日付です");
                     }
@@ -1776,7 +1773,7 @@ namespace Torridex.Windows.Forms
                 // 日付に変動があったら
                 CalcGoodDays();
                 TDatePart u_date = TDatePart.Year | TDatePart.Month | TDatePart.Day;
-                DateChangedEventArgs tdec = new DateChangedEventArgs(preValue, this._Int_date, prStrValue, this._Str_date, u_date);
+                DateChangedEventArgs tdec = new DateChangedEventArgs(preValue, this._Int_date, preStrValue, this._Str_date, u_date);
                 this.OnDateChanged(tdec);
             }
             get { return this._Str_date; }
@@ -1791,15 +1788,15 @@ namespace Torridex.Windows.Forms
         [Description("和暦として取り扱う場合の元号を設定／取得。")]
         public string Era
         {
-            get { return this._Gengouty; }
+            get { return this._GengouName; }
             set
             {
-                if (this._Gengouty != value)
+                if (this._GengouName != value)
                 {
                     // The era is stored before clearing the date, so the clear runs in the new
                     // mode. A name that matches no era puts the previous one back.
-                    string previousEra = this._Gengouty;
-                    this._Gengouty = value;
+                    string previousEra = this._GengouName;
+                    this._GengouName = value;
 
                     // The date is always cleared when the era changes, because year numbers mean
                     // different things in each mode.
@@ -1809,12 +1806,12 @@ namespace Torridex.Windows.Forms
                     // their initial values.
                     if (value == null || value == string.Empty)
                     {
-                        this._last_last_year = 0;
-                        this._last_last_mon = 0;
-                        this._last_last_mday = 0;
-                        this._first_first_year = 1;
-                        this._first_first_mon = 0;
-                        this._first_first_mday = 0;
+                        this._last_year = 0;
+                        this._last_mon = 0;
+                        this._last_mday = 0;
+                        this._first_year = 1;
+                        this._first_mon = 0;
+                        this._first_mday = 0;
                         this._era = -1;
                         return;
                     }
@@ -1828,14 +1825,14 @@ namespace Torridex.Windows.Forms
                             this._era = intEra;
 
                             // 最小日付、最大日付の準備
-                            GetFirstDateOfWareki(value, out this._first_first_year, out this._first_first_mon, out this._first_first_mday);
-                            GetLastDateOfWareki(value, out this._last_last_year, out this._last_last_mon, out this._last_last_mday);
+                            GetFirstDateOfWareki(value, out this._first_year, out this._first_mon, out this._first_mday);
+                            GetLastDateOfWareki(value, out this._last_year, out this._last_mon, out this._last_mday);
 
                             return;
                         }
                     }
                     // Reached when no era of the calendar has this name.
-                    this._Gengouty = previousEra;
+                    this._GengouName = previousEra;
                     throw new ArgumentOutOfRangeException("正しくない元号です。");
                 }
             }
@@ -1943,7 +1940,7 @@ namespace Torridex.Windows.Forms
 
         #endregion
 
-        #region +++   Converter factions   ++++++++++
+        #region +++   Converter functions   ++++++++++
 
         /// <summary>
         /// This Converter は StandardValueClass を持っている。
