@@ -8,7 +8,7 @@ namespace Torridex.Windows.Forms {
         /// 7 are black, white, red, green, blue, yellow, magenta and cyan, 8 to 63 are the 56
         /// colours of the standard palette, and 64 is the automatic text colour, black.
         /// </summary>
-        public static Color[] ij = new Color[] {
+        public static Color[] DefaultPalette = new Color[] {
             Color.FromArgb(0x00, 0x00, 0x00), Color.FromArgb(0xFF, 0xFF, 0xFF), Color.FromArgb(0xFF, 0x00, 0x00), Color.FromArgb(0x00, 0xFF, 0x00),
             Color.FromArgb(0x00, 0x00, 0xFF), Color.FromArgb(0xFF, 0xFF, 0x00), Color.FromArgb(0xFF, 0x00, 0xFF), Color.FromArgb(0x00, 0xFF, 0xFF),
             Color.FromArgb(0x00, 0x00, 0x00), Color.FromArgb(0xFF, 0xFF, 0xFF), Color.FromArgb(0xFF, 0x00, 0x00), Color.FromArgb(0x00, 0xFF, 0x00),

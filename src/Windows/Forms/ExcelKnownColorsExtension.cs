@@ -279,11 +279,11 @@ namespace Torridex.Windows.Forms {
             // The same rules apply as in the enum overload: case-sensitive, and a null name
             // throws.
             if (DicNameToExcelKnownColors.ContainsKey(enumName)) {
-                ExcelKnownColors tmp = DicNameToExcelKnownColors[enumName];
+                ExcelKnownColors found = DicNameToExcelKnownColors[enumName];
                 // A found name can still give -1 here if its enum value is missing from
                 // DicExcelKnownColorsToPaletteIndex. The method returns true in that case, so
                 // callers should check for -1 as well as the return value.
-                defaultIndex = tmp.ToDefaultPaletteIndex();
+                defaultIndex = found.ToDefaultPaletteIndex();
                 return true;
             }
             // -1 marks "no palette slot". It lies outside the 0 to 64 range used by the palette
@@ -295,14 +295,14 @@ namespace Torridex.Windows.Forms {
         /// <summary>名前を解析して、見つかれば真を返し、色を出力します。ブランクは出来ません。</summary>
         public static bool TryParse(string enumName, out Color color) {
             int index;
-            // The index comes from the palette map and is used to index ExcelColorComboBox.ij. It
+            // The index comes from the palette map and is used to index ExcelColorComboBox.DefaultPalette. It
             // is only used when it is below ij.Length and is not -1. This guards both a missing
             // map entry and an array shorter than index 64. Because None shares slot 0 with Black,
             // parsing "None" gives the same colour as "Black".
-            if (TryParse(enumName, out index) == true && ExcelColorComboBox.ij.Length > index && index != -1) {
+            if (TryParse(enumName, out index) && ExcelColorComboBox.DefaultPalette.Length > index && index != -1) {
                 // After the check above, 0 <= index < ij.Length holds, so this read cannot go out
                 // of range.
-                color = ExcelColorComboBox.ij[index];
+                color = ExcelColorComboBox.DefaultPalette[index];
                 return true;
             }
             // The fallback is Black, which is also the colour a successful "Black" or "None"

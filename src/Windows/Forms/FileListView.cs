@@ -72,7 +72,7 @@ namespace Torridex.Windows.Forms
 			get
 			{
 				CreateParams createParams =  base.CreateParams;
-				createParams.Style |= (int)0x1000;
+				createParams.Style |= 0x1000;
 				return createParams;
 			}
 		}
@@ -107,7 +107,7 @@ namespace Torridex.Windows.Forms
 					}
 					break;
 			}
-			if(processed == false)
+			if(!processed)
 			{
 				try
 				{
@@ -320,7 +320,7 @@ namespace Torridex.Windows.Forms
 					}
 	
 					this.rootShellItem.FillVirtualListView(
-																		(ListView)this
+																		this
 																		);
 					// Every new root starts sorted by name in ascending order, whatever column was
 					// sorted before.
@@ -348,7 +348,7 @@ namespace Torridex.Windows.Forms
 			{
 				// Returns 0 until the handle exists, so reading the count never forces handle
 				// creation.
-				if(this.IsHandleCreated == true)
+				if(this.IsHandleCreated)
 				{
 					return Win32Macro.ListView_GetItemCount(this.Handle);
 				}

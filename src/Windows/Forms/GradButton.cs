@@ -164,13 +164,13 @@ namespace Torridex.Windows.Forms
 
 			// The middle band absorbs the change so the three still sum to 100. For example,
 			// 30/40/30 with Percent1st2nd set to 20 gives 40 - 20 + 30 = 50, that is 20/50/30.
-			int newVal = this._percentage[1] - newValue + this._percentage[type];
+			int newMiddle = this._percentage[1] - newValue + this._percentage[type];
 			// A value the middle band cannot absorb is dropped silently. Setting 80 from 30/40/30
 			// gives 40 - 80 + 30 = -10, so nothing changes; neither does a negative value.
-			if (newVal < 0 || newValue < 0)
+			if (newMiddle < 0 || newValue < 0)
 				return;
 
-			this._percentage[1] = newVal;
+			this._percentage[1] = newMiddle;
 			this._percentage[type] = newValue;
 
 			// Only the inner stops are recomputed. Each is the sum of the bands before it divided
@@ -182,7 +182,7 @@ namespace Torridex.Windows.Forms
 				{
 					total += this._percentage[j];
 				}
-				this.floatColorPos[i] = (float)total / (float)100;
+				this.floatColorPos[i] = (float)total / 100;
 			}
 
 			this.Invalidate();

@@ -553,23 +553,23 @@ namespace Torridex.Windows.Forms {
 		/// <summary>
 		/// ヒステレシス処理用の数値を返す
 		/// </summary>
-		/// <param name="d1">表示可能な上限値</param>
-		/// <param name="d2">表示可能な下限値</param>
-		private void Hysteresis(out decimal d1, out decimal d2) {
+		/// <param name="dMax">表示可能な上限値</param>
+		/// <param name="dMin">表示可能な下限値</param>
+		private void Hysteresis(out decimal dMax, out decimal dMin) {
 			// 実際の仕様とは違い，指定がない場合は 1e-9 まで精度保障をしている
 			//		理由は 表示可能な桁数が最大値間近まで逼迫しているから
 			if (i_FixDecimal == -1) {
 				// With no FixDecimal the lower bound is 1e-9, one place finer than MAX_DEC allows,
 				// and the upper bound is 10^MaxDigits - 1. With MaxDigits 9 this gives 999999999
 				// and 0.000000001.
-				d2 = (decimal)double.Parse("1.0E-"+Convert.ToString(MAX_DEC+1));
-				d1 = (decimal)double.Parse("1.0E+"+i_MaxDigit.ToString()) - 1;
+				dMin = (decimal)double.Parse("1.0E-"+Convert.ToString(MAX_DEC+1));
+				dMax = (decimal)double.Parse("1.0E+"+i_MaxDigit.ToString()) - 1;
 				i_MyNumDecDigit = 0;
 			} else {
 				// With FixDecimal 2 and MaxDigits 9 the bounds are 0.01 and 10^7 - 0.01 =
 				// 9999999.99, so the integer part gets MaxDigits - FixDecimal places.
-				d2 = (decimal)double.Parse("1.0E-"+Convert.ToString(i_FixDecimal));
-				d1 = (decimal)double.Parse("1.0E+"+Convert.ToString(i_MaxDigit-i_FixDecimal)) - d2;
+				dMin = (decimal)double.Parse("1.0E-"+Convert.ToString(i_FixDecimal));
+				dMax = (decimal)double.Parse("1.0E+"+Convert.ToString(i_MaxDigit-i_FixDecimal)) - dMin;
 				i_MyNumDecDigit = i_FixDecimal;
 			}
 			// i_MyNumDigit is reset here and recomputed by Resolve before anything is drawn.
@@ -715,13 +715,13 @@ namespace Torridex.Windows.Forms {
 		/// <summary>
 		/// 上限値・下限値を考慮して画面更新を行うメソッド
 		/// </summary>
-		/// <param name="d1">渡される実数値 (絶対値)</param>
-		/// <param name="d2">表示可能な上限値</param>
-		/// <param name="d3">表示可能な下限値</param>
-		private void PutDecVal(ref decimal d1, ref decimal d2, ref decimal d3) {
+		/// <param name="dAbsVal">渡される実数値 (絶対値)</param>
+		/// <param name="dMax">表示可能な上限値</param>
+		/// <param name="dMin">表示可能な下限値</param>
+		private void PutDecVal(ref decimal dAbsVal, ref decimal dMax, ref decimal dMin) {
 			// Values below the smallest displayable step are drawn as zero. d_MyVal still keeps
 			// the exact signed value.
-			if ( d1 < d3) {
+			if ( dAbsVal < dMin) {
 				if(bl_ZeroDisplay) {
 					i_MyNumDigit = 1;
 				} else {
@@ -730,30 +730,30 @@ namespace Torridex.Windows.Forms {
 				i_MyNumDecDigit = 0;
 				bl_PutDecDigit = false;
 				if(bl_MyNegFlag) {
-					d_MyVal = - d1;
+					d_MyVal = - dAbsVal;
 				} else {
-					d_MyVal = d1;
+					d_MyVal = dAbsVal;
 				}
 				RefreshText(0);
 				return;
-			} else if (d1 >= d2) {
+			} else if (dAbsVal >= dMax) {
 				if (DesignMode) {
-					if (d1 > d2) {
+					if (dAbsVal > dMax) {
 						MessageBox.Show("表示可能な最大値を超えています。最大値に置き換えます。", "警告", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 					}
 				}
 				// Values at or above the upper bound are clamped to it, so 1e9 with MaxDigits 9
 				// becomes 999999999.
-				d1 = d2;
+				dAbsVal = dMax;
 			}
 
 			// 表示桁数を決定する
-			Resolve (ref d1);
+			Resolve (ref dAbsVal);
 
 			if(bl_MyNegFlag) {
-				PutVal (-d1);
+				PutVal (-dAbsVal);
 			} else {
-				PutVal (d1);
+				PutVal (dAbsVal);
 			}
 		}
 
@@ -776,13 +776,13 @@ namespace Torridex.Windows.Forms {
 				// 符号 & 負値チェック
 				decimal dVac = Minus (ref value);
 				// ヒステレシス値
-				decimal d1, d2;
+				decimal dMax, dMin;
 				// Bounds must come from the current MaxDigits and FixDecimal before the clamp
 				// below.
-				Hysteresis (out d1, out d2);
+				Hysteresis (out dMax, out dMin);
 
 				// 画面及びプロパティの変更
-				PutDecVal (ref dVac, ref d1, ref d2);
+				PutDecVal (ref dVac, ref dMax, ref dMin);
 			}
 		}
 		/// <summary>
@@ -960,9 +960,9 @@ namespace Torridex.Windows.Forms {
 		/// <param name="n">
 		///		呼び出し元で変更された値
 		/// </param>
-		/// <param name="separator">変更前の表示桁数</param>
+		/// <param name="prevNumDigit">変更前の表示桁数</param>
 		/// <param name="length">変更前の小数部桁数</param>
-		private void CheckMaxDigits(ref decimal n, ref int separator, ref int length) {
+		private void CheckMaxDigits(ref decimal n, ref int prevNumDigit, ref int length) {
 			// Over the limit, only the counters are restored and PutVal is not called. The
 			// keystroke is dropped and d_MyVal keeps its old value.
 			if(i_MaxDigit >= i_MyNumDigit) {
@@ -982,10 +982,10 @@ namespace Torridex.Windows.Forms {
 					// unset, is ignored. The counters go back to their values before the key.
 					if (i_FixDecimal >= 0 && i_MyNumDecDigit > i_FixDecimal) {
 						i_MyNumDecDigit = i_FixDecimal;
-						i_MyNumDigit = separator;
+						i_MyNumDigit = prevNumDigit;
 					} else if (i_FixDecimal <= -1 && i_MyNumDecDigit > MAX_DEC) {
 						i_MyNumDecDigit = MAX_DEC;
-						i_MyNumDigit = separator;
+						i_MyNumDigit = prevNumDigit;
 					} else {
 						n = decimal.Parse (n.ToString (string.Format ("f{1}", i_MyNumDigit, i_MyNumDecDigit)));
 						PutVal (n);
@@ -1016,17 +1016,17 @@ namespace Torridex.Windows.Forms {
 			}
 
 			// Turns the digit character into its value, so '7' becomes 7.
-			decimal n = (int)((byte)c-0x30);
+			decimal n = (byte)c-0x30;
 			int length = 0;
 			ResolveInternal(ref n, ref length);
-			// separator holds the display width before this digit, for rollback in CheckMaxDigits.
-			int separator = i_MyNumDigit;
+			// prevNumDigit holds the display width before this digit, for rollback in CheckMaxDigits.
+			int prevNumDigit = i_MyNumDigit;
 
 			// The first decimal typed after a zero integer part ("0.") counts as width 2, for the
 			// "0" and the digit.
 			i_MyNumDigit = i_MyNumDecDigit == 1 && d_MyVal == 0 ? 2 : i_MyNumDigit + 1;
 
-			CheckMaxDigits(ref n, ref separator, ref length);
+			CheckMaxDigits(ref n, ref prevNumDigit, ref length);
 		}
 
 		/// <summary>

@@ -54,7 +54,7 @@ namespace Torridex.Windows.Forms
 			if (_view != null)
 				_view.ListViewWndProc(ref m, ref stopOrg);
 			
-			if (stopOrg == false)
+			if (!stopOrg)
 				base.WndProc(ref m);
 		}
 
@@ -270,12 +270,12 @@ namespace Torridex.Windows.Forms
 						try {
 							// 省略値（ピリオド）補完
 							for (int index = 0, length = arrExts.Length; index < length; index++) {
-								string tmp = arrExts[index];
+								string ext = arrExts[index];
 								// A missing leading period is added, so "TXT" becomes ".TXT" to
 								// match Path.GetExtension; an empty entry becomes ".", which
 								// matches no extension.
-								if (tmp.IndexOf('.') != 0) {
-									arrExts[index] = "." + tmp;
+								if (ext.IndexOf('.') != 0) {
+									arrExts[index] = "." + ext;
 								}
 							}
 							if (shellViewObj != null) {
@@ -960,7 +960,7 @@ namespace Torridex.Windows.Forms
 		protected override void Dispose(bool disposing)
 		{
 			// 重複防止
-			if (disposed == false) {
+			if (!disposed) {
 				// Managed components are only touched on explicit Dispose, never from the
 				// finalizer.
 				if (disposing) {
@@ -1005,50 +1005,50 @@ namespace Torridex.Windows.Forms
 		// Control Bar として使うツールバーを設定する
 		uint IShellBrowser.SetToolbarItems(IntPtr ptrButtons, uint nButtons, uint uFlags)
 		{
-			return (uint)0;
+			return 0;
 		}
 		
 		// 標準メニューのハンドルを設定する
 		uint IShellBrowser.SetMenuSB(IntPtr hwndMenu, IntPtr hmenu, IntPtr hwndApplication)
 		{
-			return (uint)0;
+			return 0;
 		}
 
 		// 別のフォルダへの移動要求（何もしない）
 		uint IShellBrowser.BrowseObject(IntPtr pidl, uint wFlags)
 		{
-			return (uint)0;
+			return 0;
 		}
 		
 		// アクセラレータの処理
 		uint IShellBrowser.TranslateAcceleratorSB(ref Message pmsg, ushort wID)
 		{
-			return (uint)0;
+			return 0;
 		}
 		
 		// Status Barにテキストを表示する
 		uint IShellBrowser.SetStatusTextSB(IntPtr ptrStrStatusText)
 		{
-			return (uint)0;
+			return 0;
 		}
 		
 		// Viewのウインドウハンドルを返す
 		uint IShellBrowser.GetWindow(out IntPtr hWnd)
 		{
 			hWnd = this.Handle;
-			return (uint)0;
+			return 0;
 		}
 		
 		// コンテキストヘルプ表示
 		uint IShellBrowser.ContextSensitiveHelp(bool fEnterMode)
 		{
-			return (uint)0;
+			return 0;
 		}
 		
 		// IShellView 未実装
 		uint IShellBrowser.SendControlMsg(uint id, uint uMsg, uint wParam, uint lParam, ref IntPtr pret)
 		{
-			return (uint)0;
+			return 0;
 		}
 		
 		// IShellView がビューの状態を記録するために呼ぶ
@@ -1056,13 +1056,13 @@ namespace Torridex.Windows.Forms
 		{
 			// ビューの状態(ShellViewなので自分の設定する)
 			ppStrm = streamViewState;
-			return (uint)0;
+			return 0;
 		}
 		
 		// IShellViewがビューがアクティブになると呼ぶ
 		uint IShellBrowser.OnViewWindowActive(ref IShellView pshv)
 		{
-			return (uint)0;
+			return 0;
 		}
 		
 		// ToolbarとStatusbarのウインドウハンドルを返す
@@ -1086,7 +1086,7 @@ namespace Torridex.Windows.Forms
 					break;
 			}
 
-			return (uint)0;
+			return 0;
 		}
 		
 		// ※使用していない
@@ -1095,27 +1095,27 @@ namespace Torridex.Windows.Forms
 		{
 			// 初期化
 			mbWidths = new IntPtr();
-			return (uint)0;
+			return 0;
 		}
 		
 		// ※使用していない
 		// メニューグループを削除する
 		uint IShellBrowser.RemoveMenusSB(IntPtr hmenuShared)
 		{
-			return (uint)0;
+			return 0;
 		}
 		
 		// 最上位の Frame の EnableModelessSB を呼び出す
 		uint IShellBrowser.EnableModelessSB(bool fEnable)
 		{
-			return (uint)0;
+			return 0;
 		}
 		
 		uint IShellBrowser.QueryActiveShellView(ref IShellView IV)
 		{
 			// Hands back the current view object; no IShellView method is called here.
 			IV = shellViewObj;
-			return (uint)0;
+			return 0;
 		}
 		
 		#endregion
@@ -1134,15 +1134,15 @@ namespace Torridex.Windows.Forms
 
 			// 属性
 			if ((sfgaoRetVal & Win32Flags.SFGAO.SFGAO_HIDDEN) != 0)
-				return (uint)1;
+				return 1;
 			else if (extension == "")
-				return (uint)0;
+				return 0;
 
 			// ファイルごとの判定
 			if ((sfgaoRetVal & Win32Flags.SFGAO.SFGAO_FILESYSTEM) == Win32Flags.SFGAO.SFGAO_FILESYSTEM) {
 				if ((sfgaoRetVal & Win32Flags.SFGAO.SFGAO_FOLDER) == Win32Flags.SFGAO.SFGAO_FOLDER) {
 					// Folders always pass the filter so the user can still navigate.
-					return (uint)0;   // ディレクトリなら常に許可
+					return 0;   // ディレクトリなら常に許可
 				}
 				else {
 					// ファイル名の取得: the parsing name keeps the extension even where the
@@ -1150,25 +1150,25 @@ namespace Torridex.Windows.Forms
 					string name = ItemIDListManager.GetName(pCurrentFolder, pidl, (uint)(Win32Flags.SHGDN.SHGDN_INFOLDER | Win32Flags.SHGDN.SHGDN_FORPARSING));
 					// 空の項目
 					if (name == "")
-						return (uint)1;
+						return 1;
 					
 					// 拡張子を抽出する
-					string tmp = (Path.GetExtension(name)).ToUpper();
+					string ext = Path.GetExtension(name).ToUpper();
 
 					// 拡張子が一致するか調べる
 					foreach (string strExt in arrExts) {
-						if (tmp == strExt) {
+						if (ext == strExt) {
 							// マッチする拡張子名が見つかったのでファイルを許可する
-							return (uint)0;
+							return 0;
 						}
 					}
 					// マッチするものがなかったので拒否する
-					return (uint)1;
+					return 1;
 				}
 			}
 			else {
 				// ファイルシステムでないものは常に許可する
-				return (uint)0;
+				return 0;
 			}
 		}
 
@@ -1206,8 +1206,8 @@ namespace Torridex.Windows.Forms
 								// A handler that clears doDefaultAction makes this return S_OK, so
 								// the shell skips its own action; otherwise 1 lets the shell run
 								// it.
-								if (args.doDefaultAction == false) {
-									return (uint)0;
+								if (!args.doDefaultAction) {
+									return 0;
 								}
 							}
 							finally {
@@ -1221,7 +1221,7 @@ namespace Torridex.Windows.Forms
 					}
 				}
 			}
-			return (uint)1;
+			return 1;
 		}
 
 		/// <summary>
@@ -1241,7 +1241,7 @@ namespace Torridex.Windows.Forms
 		// Microsoft Common File Dialog がデフォルトコマンド文字列を取得しようとすると呼ばれる
 		public uint GetDefaultMenuText(IShellView ppshv, ref string pszText, ref int cchMax)
 		{
-			return (uint)1;
+			return 1;
 		}
 
 		// ビューの表示フラグを取得しようとする都度、呼び出される
