@@ -1111,16 +1111,16 @@ using System.Runtime.InteropServices;
 			}
 
 			base.SelectionStart = this.fCurrCaretPos;
-			int digits;
+			int selLength;
 			// A caret beyond the last area, as set by End, gets an empty selection so that nothing
 			// can be overwritten.
 			if (this.fCurrCaretPos > ((TDigitsInfo)this.fAreaList[
 				indexOfFinalArea]).EndIndex) {
-					digits = 0;
+					selLength = 0;
 			}else{
-				digits = 1;
+				selLength = 1;
 			}
-			base.SelectionLength = digits;
+			base.SelectionLength = selLength;
 		}
 		/// <summary>
 		/// 名前：SelectCurrArea
@@ -1180,34 +1180,34 @@ using System.Runtime.InteropServices;
 		/// <param name="fValue">セットする値</param>
 		public virtual void SetValToCurrArea(string fValue) {
 			#region 入力エラー
-			string lastValue = fValue;
-			string value = "";
+			string badValue = fValue;
+			string prevValue = "";
 			#endregion 入力エラー
 
 			try {
 				switch (this.fCurrDigits.Area) {
 						//年
 					case TFirstSelection.Year:
-						value = this.fValue.StrYear;
+						prevValue = this.fValue.StrYear;
 						Value.StrYear = fValue;
 						break;
 						//月
 					case TFirstSelection.Month:
-						value = this.fValue.StrMonth;
+						prevValue = this.fValue.StrMonth;
 						Value.StrMonth = fValue;
 						break;
 						//日
 					case TFirstSelection.Day:
-						value = this.fValue.StrDay;
+						prevValue = this.fValue.StrDay;
 						Value.StrDay = fValue;
 						break;
 				}
 				return;
 			} catch (Exception ex) {
-				// lastValue is what the caller tried to set, and value is the part as it was
+				// badValue is what the caller tried to set, and prevValue is the part as it was
 				// before the attempt.
 				DateValueErrorEventArgs e = new DateValueErrorEventArgs(ex.Message,
-					this.fCurrDigits.Area, lastValue, value);
+					this.fCurrDigits.Area, badValue, prevValue);
 				this.OnSetDateValueError(e);
 				//アプリ側でエラーの処理をしていないときは表示を確定しておく
 				if (!e.Handled) {
@@ -1319,7 +1319,7 @@ using System.Runtime.InteropServices;
 			// Truncates to a multiple of 10^digits. For example, with BaseYear 2011 and a 2-digit
 			// area, 2011/100*100 = 2000, so typing "15" stores 2015. With a 4-digit area the base
 			// becomes 0 and the typed year is used as entered.
-			int divInt = Convert.ToInt32(Math.Pow(10, (double)fRoundDownDigits));
+			int divInt = Convert.ToInt32(Math.Pow(10, fRoundDownDigits));
 			return ((fBaseYear / divInt) * divInt);
 		}
 		/// <summary>
@@ -1331,7 +1331,7 @@ using System.Runtime.InteropServices;
 			// The same truncation as RoundDownBaseYear, but taken from today's year. This is used
 			// when BaseYear is -1.
 			if (fRoundDownDigits <= 0) { return DateTime.Today.Year; }
-			int divInt = Convert.ToInt32(Math.Pow(10, (double)fRoundDownDigits));
+			int divInt = Convert.ToInt32(Math.Pow(10, fRoundDownDigits));
 			return ((DateTime.Today.Year / divInt) * divInt);
 		}
 		#endregion 公開メソッド
