@@ -833,7 +833,7 @@ namespace Torridex.Windows.Forms
 			int intChildIdxFromItemName = GetIndexFromDisplayName(displayName);
 			if (intChildIdxFromItemName != -1) {
 				// ひとつインデックスを減らす
-				return intChildIdxFromItemName = intChildIdxFromItemName - 1;
+				return intChildIdxFromItemName - 1;
 			}
 			return intChildIdxFromItemName;
 		}
@@ -846,7 +846,7 @@ namespace Torridex.Windows.Forms
 			int intChildIdxFromPIDL = GetIndexFromFqPIDL(pidlFq);
 			if (intChildIdxFromPIDL != -1) {
 				// ひとつインデックスを減らす
-				return intChildIdxFromPIDL = intChildIdxFromPIDL - 1;
+				return intChildIdxFromPIDL - 1;
 			}
 			return intChildIdxFromPIDL;
 		}
